@@ -60,7 +60,7 @@ namespace TelroRel
 		}
 			catch (Exception ex)
 			{
-				Common.CallWebservice ("exeption:" + ex.Message + "\r\n" + ex.StackTrace, null, null);
+				Common.CallWebservice ("exeption:" + ex.Message + "\r\n" + ex.StackTrace);
 				var vo = DependencyService.Get<ITelroRel> ();
 				if (vo != null)
 					vo.Alert ("Fehler", ex.Message);
@@ -113,7 +113,7 @@ namespace TelroRel
 	}
 			catch (Exception ex)
 			{
-				Common.CallWebservice ("exeption:" + ex.Message + "\r\n" + ex.StackTrace, null, null);
+				Common.CallWebservice ("exeption:" + ex.Message + "\r\n" + ex.StackTrace);
 				var vo = DependencyService.Get<ITelroRel> ();
 				if (vo != null) 
 					vo.Alert ("Fehler", ex.Message);

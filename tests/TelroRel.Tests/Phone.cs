@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Newtonsoft.Json;
+using TelroRel;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TelroRel.Tests
+{
+    /// <summary>
+    /// Starts the app on the headless platform as MainActivity does, with a layout written by the
+    /// test. Config.Url points at a closed loopback port, so the app takes its offline path and
+    /// reads the layout and lists from its cache files.
+    /// </summary>
+    public static class Phone
+    {
+        public static FakeDevice Device;
+
+        public static HeadlessPlatform Start(object[] pages, object[] menu = null, string token = "t1", PushData push = null, Dictionary<string, string> cache = null)
+        {
+            var platform = HeadlessPlatform.Init();
+            platform.Log = TextWriter.Null;
+            platform.Alerts.Clear();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Config.Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/app/";
+            listener.Stop();
+            Device = new FakeDevice();
+            Xamarin.Forms.DependencyService.RegisterSingleton<ITelroRel>(Device);
+            App.layoutPage = null;
+            Common.geopos = null;
+            Common.Write("token.txt", token);
+            Common.Write("layout.txt", JsonConvert.SerializeObject(new { pages, menu = menu ?? new object[0], colors = new[] { new { key = "barback", val = "#112233" } } }));
+            foreach (var file in cache ?? new Dictionary<string, string>())
+                Common.Write(file.Key, file.Value);
+            App.app = new App(push);
+            platform.Load(App.app);
+            return platform;
+        }
+
+        public static object Page(string name, string type, params object[] controls) => new { name, type, caption = name, controls };
+
+        /// <summary>A control; config is "key=value;key=value".</summary>
+        public static object Ctl(string type, string name = null, string caption = null, string value = null, string action = null, string status = null, string config = null)
+        {
+            return new { type, name, caption, value, action, status, config = config?.Split(';').Select(kv => new { key = kv.Substring(0, kv.IndexOf('=')), val = kv.Substring(kv.IndexOf('=') + 1) }) };
+        }
+
+        /// <summary>The number of the first screen element whose line contains text.</summary>
+        public static int Find(this HeadlessPlatform platform, string text)
+        {
+            var screen = platform.Screen();
+            var line = screen.Split('\n').First(l => l.Contains(text) && l.TrimStart().StartsWith("["));
+            return int.Parse(line.Substring(line.IndexOf('[') + 1, line.IndexOf(']') - line.IndexOf('[') - 1));
+        }
+    }
+}
