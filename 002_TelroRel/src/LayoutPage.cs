@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 
@@ -27,6 +29,21 @@ namespace TelroRel
         MainPage main;
         LayoutPage parentPage;
         ListItem auswahl;
+        List<DataControl> dataControls = new List<DataControl>();
+        List<Entry> chatEntries = new List<Entry>();
+
+        /// <summary>
+        /// A control whose items come from the server: the view that shows them, in a box with
+        /// an activity indicator, where an error text can take its place.
+        /// </summary>
+        class DataControl
+        {
+            public ControlItem ctl;
+            public View view;
+            public StackLayout box;
+            public ActivityIndicator waiting;
+            public List<ListItem> items = new List<ListItem>();
+        }
 
         public LayoutPage(Page page, PageItem pageitem, MainPage main, LayoutPage parentPage = null, ListItem auswahl = null, long accountid = 0, bool active = true)
         {
@@ -81,6 +98,8 @@ namespace TelroRel
         void BuildContent()
         {
             postFields.Clear();
+            dataControls.Clear();
+            chatEntries.Clear();
 
             if (Page is CarouselPage carouselPage)
             {
@@ -215,8 +234,206 @@ namespace TelroRel
                         postFields[ctl.name] = radios;
                         return radios;
                     }
+                case "search":
+                    {
+                        var search = new SearchBar { Placeholder = caption, TextColor = AppColors.EntryText };
+                        Common.SetFont(search);
+                        search.TextChanged += (sender, e) => Filter(e.NewTextValue);
+                        return search;
+                    }
+                case "list":
+                    {
+                        var listView = new ListView
+                        {
+                            HasUnevenRows = true,
+                            SeparatorColor = AppColors.ListViewSeparatorColor,
+                            BackgroundColor = AppColors.Back
+                        };
+                        switch (ctl.GetConfig("template"))
+                        {
+                            case "image":
+                                listView.ItemTemplate = ListViewTemplates.ListViewImageTemplate(ctl);
+                                break;
+                            case "table":
+                                listView.ItemTemplate = ListViewTemplates.ListViewTableTemplate(ctl.GetConfig("table"), ItemCommand(ctl));
+                                break;
+                            default:
+                                listView.ItemTemplate = ListViewTemplates.ListViewBoxTemplate(ctl);
+                                break;
+                        }
+                        listView.ItemTapped += (sender, e) =>
+                        {
+                            var item = (ListItem)e.Item;
+                            item.selectedcolor = AppColors.ListViewSelected;
+                            ExecuteAction(ctl, item);
+                        };
+                        return AddDataControl(ctl, listView);
+                    }
+                case "grid":
+                    {
+                        var grid = new StackLayout { BackgroundColor = AppColors.Back };
+                        BindableLayout.SetItemTemplate(grid, ListViewTemplates.ListViewTableTemplateGrid(ctl.GetConfig("table"), ItemCommand(ctl)));
+                        return AddDataControl(ctl, grid);
+                    }
+                case "carousel":
+                    {
+                        var carousel = new CarouselView { ItemTemplate = new CarouselTemplateSelector(ItemCommand(ctl), ctl.GetConfigHeight(200)) };
+                        return AddDataControl(ctl, carousel);
+                    }
+                case "chat":
+                    {
+                        var chat = new ListView
+                        {
+                            HasUnevenRows = true,
+                            SeparatorVisibility = SeparatorVisibility.None,
+                            BackgroundColor = AppColors.Back,
+                            ItemTemplate = new ChatTemplateSelector(ItemCommand(ctl))
+                        };
+                        var stack = new StackLayout();
+                        stack.Children.Add(AddDataControl(ctl, chat));
+
+                        var entry = new Entry { TextColor = AppColors.EntryText, BackgroundColor = AppColors.EntryBack, PlaceholderColor = AppColors.PlaceholdersText };
+                        Common.SetFont(entry);
+                        postFields[ctl.name ?? "text"] = entry;
+                        chatEntries.Add(entry);
+                        stack.Children.Add(entry);
+
+                        var send = GetButton("Senden", ctl);
+                        send.Clicked += (sender, e) => ExecuteAction(new ControlItem { action = "POST:" + WebService(ctl) }, auswahl);
+                        stack.Children.Add(send);
+                        return stack;
+                    }
+                case "map":
+                    {
+                        var map = new CustomMap { HeightRequest = ctl.GetConfigHeight(300) };
+                        return AddDataControl(ctl, map);
+                    }
             }
             return null;
+        }
+
+        View AddDataControl(ControlItem ctl, View view)
+        {
+            var data = new DataControl { ctl = ctl, view = view, box = new StackLayout(), waiting = new ActivityIndicator { Color = AppColors.Waiting, IsVisible = false } };
+            data.box.Children.Add(data.waiting);
+            data.box.Children.Add(view);
+            dataControls.Add(data);
+            return data.box;
+        }
+
+        /// <summary>
+        /// The command of a template's tap or button: runs the control's action for the item with
+        /// the id it is given.
+        /// </summary>
+        Command ItemCommand(ControlItem ctl)
+        {
+            return new Command((id) =>
+            {
+                var data = dataControls.First(d => d.ctl == ctl);
+                var item = data.items.FirstOrDefault(i => i.id == id?.ToString());
+                if (item != null)
+                    ExecuteAction(ctl, item);
+            });
+        }
+
+        /// <summary>
+        /// The web service of a data control; the cache file is named after it.
+        /// </summary>
+        string WebService(ControlItem ctl)
+        {
+            return MainPage.Replace(ctl.value, auswahl) + (AccountID != 0 ? "&accountid=" + AccountID : "");
+        }
+
+        /// <summary>
+        /// Shows only the items of the page's lists whose caption or details contain the text.
+        /// </summary>
+        void Filter(string text)
+        {
+            foreach (var data in dataControls.Where(d => d.ctl.type == "list"))
+            {
+                ((ListView)data.view).ItemsSource = string.IsNullOrEmpty(text) ? data.items : data.items.Where(i =>
+                    (i.caption ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 || (i.details ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            }
+        }
+
+        void ShowItems(DataControl data)
+        {
+            var items = data.items;
+            switch (data.view)
+            {
+                case CustomMap map:
+                    map.Pins.Clear();
+                    var center = data.ctl.GetConfig("center") ?? items.FirstOrDefault()?.extra1;
+                    if (center == null)
+                        return;
+                    map.Init(CustomMap.GetLocation(center), Convert.ToInt32(data.ctl.GetConfig("km") ?? "10"));
+                    foreach (var item in items)
+                    {
+                        var pin = new CustomPin { Position = CustomMap.GetLocation(item.extra1), Label = item.caption, Address = item.details, farbe = item.status };
+                        pin.CustomInfoWindowClicked += (sender) => ExecuteAction(data.ctl, item);
+                        map.AddPin(pin);
+                    }
+                    break;
+                case CarouselView carousel:
+                    carousel.ItemsSource = items;
+                    break;
+                case ListView listView when data.ctl.type == "chat":
+                    listView.ItemsSource = items.Select(item => GetChatItem(data.ctl, item)).ToList();
+                    break;
+                case ListView listView:
+                    listView.ItemsSource = items;
+                    break;
+                case StackLayout grid:
+                    BindableLayout.SetItemsSource(grid, items);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// A chat line: the caption (sender and date) above the details, whose links open on tap.
+        /// Own messages ("r") and others' ("l") get their bubble colours.
+        /// </summary>
+        ChatItem GetChatItem(ControlItem ctl, ListItem item)
+        {
+            var text = new FormattedString();
+            var caption = new Span { Text = item.caption + "\n", TextColor = AppColors.ChatDate, FontSize = Common.GetFontSize(typeof(Label), -2) };
+            Common.SetFont(caption);
+            text.Spans.Add(caption);
+            foreach (var section in GetSections(item.details ?? ""))
+            {
+                var span = new Span { Text = section.Text, TextColor = section.Link == "" ? AppColors.ChatText : AppColors.ChatLink };
+                if (section.Link != "")
+                {
+                    var link = section.Link;
+                    span.TextDecorations = TextDecorations.Underline;
+                    span.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => Common.OpenUrl(link)) });
+                }
+                Common.SetFont(span);
+                text.Spans.Add(span);
+            }
+            return new ChatItem
+            {
+                Typ = item.status,
+                Text = text,
+                Color = item.status == "l" ? AppColors.ChatOther : item.status == "r" ? AppColors.ChatMe : AppColors.Back,
+                ImgSrc = item.icon,
+                ButtonText = item.caption,
+                Command = new Command(() => ExecuteAction(ctl, item)),
+                id = item.id
+            };
+        }
+
+        /// <summary>
+        /// Splits a text into plain sections and links (http:// or https:// up to the next blank).
+        /// </summary>
+        static List<StringSection> GetSections(string text)
+        {
+            var sections = new List<StringSection>();
+            var parts = Regex.Split(text, @"(https?://\S+)");
+            for (int i = 0; i < parts.Length; i++)
+                if (parts[i] != "")
+                    sections.Add(i % 2 == 1 ? new StringSection(parts[i], parts[i]) : new StringSection(parts[i]));
+            return sections;
         }
 
         /// <summary>
@@ -243,11 +460,33 @@ namespace TelroRel
         }
 
         /// <summary>
-        /// Reloads the data of the page's list controls. The page has none yet, so nothing is
-        /// loaded.
+        /// Reloads the items of every data control from its web service, or from its cache file
+        /// when the server cannot be reached. deltasync asks only for items newer than the cached
+        /// ones.
         /// </summary>
         public void RefreshListView(bool waiting, bool deltasync)
         {
+            foreach (var data in dataControls.ToList())
+            {
+                data.waiting.IsVisible = data.waiting.IsRunning = waiting;
+                Common.CallWebservice(WebService(data.ctl), (result) =>
+                {
+                    data.waiting.IsVisible = data.waiting.IsRunning = false;
+                    if (result.StartsWith("ERROR:"))
+                    {
+                        Page.DisplayAlert("Fehler", result.Substring(6), "OK");
+                        return;
+                    }
+                    data.items = JsonConvert.DeserializeObject<List<ListItem>>(result) ?? new List<ListItem>();
+                    if (data.box.Children[1] != data.view)
+                        data.box.Children[1] = data.view;
+                    ShowItems(data);
+                }, (result) =>
+                {
+                    data.waiting.IsVisible = data.waiting.IsRunning = false;
+                    data.box.Children[1] = Controls.GetLabelCenter(result);
+                }, true, deltasync);
+            }
         }
 
         public void ExecuteAction(ControlItem ctl, ListItem auswahl)
@@ -277,10 +516,57 @@ namespace TelroRel
             {
                 Post(action.Substring(5));
             }
+            else if (action == "#file")
+            {
+                if (interf != null)
+                    OpenFile(interf, auswahl);
+            }
+            else if (action == "#calendar" || action == "#contact")
+            {
+                if (interf != null)
+                    AddToDevice(interf, action, auswahl);
+            }
             else
             {
                 OpenPage(action, auswahl);
             }
+        }
+
+        /// <summary>
+        /// Downloads the selection's link into the download folder and hands it to a viewer for
+        /// its mime type (extra1).
+        /// </summary>
+        void OpenFile(ITelroRel interf, ListItem auswahl)
+        {
+            var name = auswahl.link.Substring(auswahl.link.LastIndexOf('/') + 1);
+            var path = interf.GetDownloadPath("TelroRel", interf.HasPermissionFilesystem() ? 0 : 2) + "/" + name;
+            Common.DownloadFile(new Uri(auswahl.link), path, () =>
+            {
+                var answer = interf.OpenFile(name, auswahl.extra1, path);
+                if (!string.IsNullOrEmpty(answer))
+                    Page.DisplayAlert("Fehler", answer, "OK");
+            });
+        }
+
+        /// <summary>
+        /// "#calendar": an event from extra1 to extra2 at extra3; "#contact": company extra1, the
+        /// two numbers of dial and the mails extra2 and extra3.
+        /// </summary>
+        async void AddToDevice(ITelroRel interf, string action, ListItem auswahl)
+        {
+            (bool success, string text) result;
+            if (action == "#calendar")
+            {
+                result = await interf.AddEventToCalendar(DateTime.Parse(auswahl.extra1, CultureInfo.InvariantCulture), DateTime.Parse(auswahl.extra2, CultureInfo.InvariantCulture),
+                    auswahl.caption, auswahl.details, auswahl.extra3);
+            }
+            else
+            {
+                var numbers = (auswahl.dial ?? "").Split('~');
+                result = await interf.AddContact(auswahl.extra1, auswahl.caption, numbers[0], numbers.Length > 1 ? numbers[1] : "", auswahl.extra2, auswahl.extra3);
+            }
+            if (!result.success)
+                await Page.DisplayAlert("Fehler", result.text, "OK");
         }
 
         /// <summary>
@@ -310,6 +596,8 @@ namespace TelroRel
                 if (result != "OK" && result != "")
                     Page.DisplayAlert("Hinweis", result, "OK");
 
+                foreach (var entry in chatEntries)
+                    entry.Text = "";
                 RefreshListView(true, false);
             }, (result) =>
             {

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using Newtonsoft.Json;
 using TelroRel;
+using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -51,12 +52,19 @@ namespace TelroRel.Tests
             return new { type, name, caption, value, action, status, config = config?.Split(';').Select(kv => new { key = kv.Substring(0, kv.IndexOf('=')), val = kv.Substring(kv.IndexOf('=') + 1) }) };
         }
 
-        /// <summary>The number of the first screen element whose line contains text.</summary>
-        public static int Find(this HeadlessPlatform platform, string text)
+        /// <summary>The number of the first screen element whose line contains text (after the line that contains after).</summary>
+        public static int Find(this HeadlessPlatform platform, string text, string after = null)
         {
-            var screen = platform.Screen();
-            var line = screen.Split('\n').First(l => l.Contains(text) && l.TrimStart().StartsWith("["));
-            return int.Parse(line.Substring(line.IndexOf('[') + 1, line.IndexOf(']') - line.IndexOf('[') - 1));
+            var lines = platform.Screen().Split('\n').SkipWhile(l => after != null && !l.Contains(after));
+            var line = lines.First(l => l.Contains(text) && l.TrimStart().StartsWith("[")).Trim();
+            return int.Parse(line.Substring(1, line.IndexOf(']') - 1));
+        }
+
+        /// <summary>The views of a type on the page (the visible one when null).</summary>
+        public static List<T> FindAll<T>(Element page = null) where T : Element
+        {
+            page = page ?? HeadlessPlatform.VisiblePages().Last();
+            return page.LogicalChildren.SelectMany(c => FindAll<T>(c).Prepend(c as T)).Where(c => c != null).Distinct().ToList();
         }
     }
 }
