@@ -289,13 +289,6 @@ namespace TelroRel
                             {
                                 List<ListItem> dataNew = JsonConvert.DeserializeObject<List<ListItem>>(result);
 
-                                // Every "u" is stripped from cached links, but only on a delta
-                                // merge.
-                                foreach (var itemAlt in dataAlt)
-                                {
-                                    itemAlt.link = itemAlt.link.Replace("u", "");
-                                }
-
                                 foreach (var itemNew in dataNew)
                                 {
                                     if (itemNew.details != "#-")

@@ -276,7 +276,7 @@ namespace TelroRel
                         // the first seven characters. Add throws on a duplicate id, and
                         // Convert.ToInt32 throws if an id is not numeric.
                         if (string.IsNullOrEmpty(ve.modules) || (pageitm.type.Length == 7 && !ve.modules.Contains("E"))
-                        || ve.modules.Contains(pageitm.type.Substring(7)))
+                        || (pageitm.type.Length > 7 && ve.modules.Contains(pageitm.type.Substring(7))))
                             using_vereine.Add(Convert.ToInt32(ve.id), ve);
                     }
 
@@ -394,10 +394,6 @@ namespace TelroRel
                                 pg.IconImageSource = vereinitem.Value.icon;
                             else
                                 pg.IconImageSource = "home-25.png";
-
-                            // The icon is overwritten here, so every account tab shows the same
-                            // icon whatever the branch above set.
-                            pg.IconImageSource = "home-25.png";
 
                             // Badge keys for account tabs combine the page name and the account
                             // id, for example "news" and 12 give "news12".
@@ -770,11 +766,11 @@ namespace TelroRel
                         {
                             var navtype = data.layout.pageitem != null && data.layout.pageitem.type != null ? data.layout.pageitem.type : "";
                             
-                            // When the active layout page has a call stack, its first entry
-                            // decides the type checked below for every tab.
-                            if (App.layoutPage.callStack.Count > 0)
+                            // When the tab's layout page has a call stack, its first entry
+                            // decides the type checked below.
+                            if (data.layout.callStack.Count > 0)
                             {                                
-                                navtype = Common.GetPage(App.layoutPage.callStack[0].name).type;
+                                navtype = Common.GetPage(data.layout.callStack[0].name).type;
                             }
 
                             if (data.layout.pageitem != null && data.layout.pageitem.type != null && navtype.StartsWith("badge"))
@@ -787,12 +783,12 @@ namespace TelroRel
                                 menu.SetStartBadge(globalbadge);
                             }
                             else
-                                if (data.layout.pageitem != null && data.layout.pageitem.name != null && badges.ContainsKey(data.layout.pageitem.name))
+                                if (data.layout.pageitem != null && data.layout.pageitem.name != null && badges.ContainsKey(data.layout.pageitem.name + (data.layout.AccountID != 0 ? data.layout.AccountID.ToString() : "")))
                             {
 
-                                // The per-tab lookup uses the page name plus the account id, but
-                                // the presence check above only uses the page name.
-                                var badge = GetBadge(data.layout.pageitem.name + data.layout.AccountID.ToString());
+                                // Account tabs use the page name plus the account id, other tabs
+                                // the page name, as in CreatePage.
+                                var badge = GetBadge(data.layout.pageitem.name + (data.layout.AccountID != 0 ? data.layout.AccountID.ToString() : ""));
                                 TabBadge.SetBadgeText(data.layout.Page, badge);
 
                                 TabBadge.SetBadgeColor(data.layout.Page, AppColors.BadgeTabColor);

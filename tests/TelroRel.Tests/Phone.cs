@@ -22,7 +22,7 @@ namespace TelroRel.Tests
     {
         public static FakeDevice Device;
 
-        public static HeadlessPlatform Start(object[] pages, object[] menu = null, string token = "t1", PushData push = null, Dictionary<string, string> cache = null)
+        public static HeadlessPlatform Start(object[] pages, object[] menu = null, string token = "t1", PushData push = null, Dictionary<string, string> cache = null, Dictionary<string, string> answers = null)
         {
             var platform = HeadlessPlatform.Init();
             platform.Log = TextWriter.Null;
@@ -36,7 +36,14 @@ namespace TelroRel.Tests
             App.layoutPage = null;
             Common.geopos = null;
             Common.Write("token.txt", token);
-            Common.Write("layout.txt", JsonConvert.SerializeObject(new { pages, menu = menu ?? new object[0], colors = new[] { new { key = "barback", val = "#112233" } } }));
+            var layout = JsonConvert.SerializeObject(new { pages, menu = menu ?? new object[0], colors = new[] { new { key = "barback", val = "#112233" } } });
+            Common.Write("layout.txt", layout);
+            if (answers != null)
+            {
+                answers["menu"] = layout;
+                answers.TryAdd("refreshbadges", "{}");
+                Config.Url = new Replies(answers).Url;
+            }
             foreach (var file in cache ?? new Dictionary<string, string>())
                 Common.Write(file.Key, file.Value);
             App.app = new App(push);

@@ -119,5 +119,19 @@ namespace TelroRel.Tests
             Assert.Equal("std", ini.Get("leer", "std"));
             Assert.Equal("std", ini.Get("fehlt", "std"));
         }
+
+        [Fact]
+        public void DeltaSyncAsksForNewerItemsAndMergesThemIntoTheCache()
+        {
+            var answers = new Dictionary<string, string> { { "news", "[{\"id\":\"3\",\"caption\":\"neu\"},{\"id\":\"2\",\"details\":\"#-\"}]" } };
+            var phone = Start(new[] { Page("start", "") }, answers: answers,
+                cache: new Dictionary<string, string> { { "news", "[{\"id\":\"1\",\"link\":\"https://club.example/u1\"},{\"id\":\"2\",\"caption\":\"weg\"}]" } });
+            string result = null;
+            phone.Run(() => Common.CallWebservice("news", r => result = r, null, true, true));
+            var items = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ListItem>>(Common.Read("news"));
+            Assert.Equal(new[] { "1", "3" }, items.ConvertAll(i => i.id));
+            Assert.Equal("https://club.example/u1", items[0].link);
+            Assert.Equal(Common.Read("news"), result);
+        }
     }
 }
