@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using Newtonsoft.Json;
 using TelroRel;
+using TelroRel.Server;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -22,19 +23,15 @@ namespace TelroRel.Tests
     {
         public static FakeDevice Device;
 
+        public static PortalServer Server;
+
         public static HeadlessPlatform Start(object[] pages, object[] menu = null, string token = "t1", PushData push = null, Dictionary<string, string> cache = null, Dictionary<string, string> answers = null)
         {
-            var platform = HeadlessPlatform.Init();
-            platform.Log = TextWriter.Null;
-            platform.Alerts.Clear();
+            var platform = Prepare();
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Config.Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/app/";
             listener.Stop();
-            Device = new FakeDevice();
-            Xamarin.Forms.DependencyService.RegisterSingleton<ITelroRel>(Device);
-            App.layoutPage = null;
-            Common.geopos = null;
             Common.Write("token.txt", token);
             var layout = JsonConvert.SerializeObject(new { pages, menu = menu ?? new object[0], colors = new[] { new { key = "barback", val = "#112233" } } });
             Common.Write("layout.txt", layout);
@@ -46,6 +43,35 @@ namespace TelroRel.Tests
             }
             foreach (var file in cache ?? new Dictionary<string, string>())
                 Common.Write(file.Key, file.Value);
+            return Launch(platform, push);
+        }
+
+        /// <summary>Starts the app against the server stand-in, logged in as user when given.</summary>
+        public static HeadlessPlatform StartOnline(string user = null)
+        {
+            var platform = Prepare();
+            Server?.Dispose();
+            Server = new PortalServer();
+            Server.Start();
+            Config.Url = Server.Url;
+            Common.Write("token.txt", user == null ? "" : Server.CreateToken(user));
+            return Launch(platform, null);
+        }
+
+        static HeadlessPlatform Prepare()
+        {
+            var platform = HeadlessPlatform.Init();
+            platform.Log = TextWriter.Null;
+            platform.Alerts.Clear();
+            Device = new FakeDevice();
+            Xamarin.Forms.DependencyService.RegisterSingleton<ITelroRel>(Device);
+            App.layoutPage = null;
+            Common.geopos = null;
+            return platform;
+        }
+
+        static HeadlessPlatform Launch(HeadlessPlatform platform, PushData push)
+        {
             App.app = new App(push);
             platform.Load(App.app);
             return platform;
@@ -62,9 +88,13 @@ namespace TelroRel.Tests
         /// <summary>The number of the first screen element whose line contains text (after the line that contains after).</summary>
         public static int Find(this HeadlessPlatform platform, string text, string after = null)
         {
-            var lines = platform.Screen().Split('\n').SkipWhile(l => after != null && !l.Contains(after));
-            var line = lines.First(l => l.Contains(text) && l.TrimStart().StartsWith("[")).Trim();
-            return int.Parse(line.Substring(1, line.IndexOf(']') - 1));
+            foreach (var line in platform.Screen().Split('\n').SkipWhile(l => after != null && !l.Contains(after)))
+            {
+                var open = line.IndexOf(text) < 0 ? -1 : line.Substring(0, line.IndexOf(text)).LastIndexOf('[');
+                if (open >= 0)
+                    return int.Parse(line.Substring(open + 1, line.IndexOf(']', open) - open - 1));
+            }
+            throw new System.InvalidOperationException("no element " + text + " on the screen");
         }
 
         /// <summary>The views of a type on the page (the visible one when null).</summary>
