@@ -1,7 +1,6 @@
 using Android.App;
 using Firebase.Messaging;
 using Plugin.CurrentActivity;
-using Plugin.FirebasePushNotification;
 using System;
 
 namespace TelroRel.Droid 

@@ -32,7 +32,6 @@ namespace TelroRel.Server
         readonly Dictionary<string, HashSet<string>> read = new(); // user → "list/id"
         readonly List<Tomb> tombs = new();
         readonly Dictionary<string, string> pushTokens = new(), geoPos = new(), forms = new();
-        readonly List<string> exceptions = new(), requests = new();
         HttpListener listener;
 
         public int Port { get; private set; }
@@ -129,7 +128,7 @@ namespace TelroRel.Server
         }
 
         /// <summary>The reply to one call: method, raw query (after '?'), body.</summary>
-        public string Answer(string method, string query, string body)
+        string Answer(string method, string query, string body)
         {
             var par = new Dictionary<string, string>();
             foreach (var part in query.Split('&'))
@@ -142,9 +141,7 @@ namespace TelroRel.Server
             bool post = method == "POST";
             lock (sync)
             {
-                string line = (post ? "POST " : "GET ") + (action.StartsWith("exeption:") ? "exeption" : action);
-                requests.Add(line);
-                Log?.Invoke(line);
+                Log?.Invoke((post ? "POST " : "GET ") + (action.StartsWith("exeption:") ? "exeption" : action));
                 User user = null;
                 bool badToken = false;
                 if (!string.IsNullOrEmpty(token))
@@ -156,7 +153,7 @@ namespace TelroRel.Server
                 {
                     // Raw text to the end of the query (it may hold '&').
                     int at = query.IndexOf("action=exeption:");
-                    exceptions.Add(at < 0 ? action.Substring(9) : Uri.UnescapeDataString(query.Substring(at + 16)));
+                    Log?.Invoke("  " + (at < 0 ? action.Substring(9) : Uri.UnescapeDataString(query.Substring(at + 16))));
                     return "OK";
                 }
                 if (action == "login") return Login(body);
@@ -336,28 +333,17 @@ namespace TelroRel.Server
 
         // ---- for tests: change or read the state in-process, as a club admin would ----
 
-        /// <summary>Appends an item to a list (created when new); returns its id.</summary>
+        /// <summary>Appends an item to a list; returns its id.</summary>
         public string AddItem(string list, string caption, string details = null, long account = 0, string status = null)
-        {
-            var item = new JObject { ["caption"] = caption };
-            if (details != null) item["details"] = details;
-            if (status != null) item["status"] = status;
-            if (account != 0) item["account"] = account;
-            return AddItemJson(list, item.ToString());
-        }
-
-        /// <summary>Appends ListItem JSON (may hold account, user, from); assigns the id.</summary>
-        public string AddItemJson(string list, string json)
         {
             lock (sync)
             {
-                if (!lists.ContainsKey(list)) lists[list] = new();
-                string id = NextId(list);
-                var item = new JObject { ["id"] = id };
-                item.Merge(JObject.Parse(json));
-                item["id"] = id;
+                var item = new JObject { ["id"] = NextId(list), ["caption"] = caption };
+                if (details != null) item["details"] = details;
+                if (status != null) item["status"] = status;
+                if (account != 0) item["account"] = account;
                 lists[list].Add(item);
-                return id;
+                return (string)item["id"];
             }
         }
 
@@ -374,16 +360,10 @@ namespace TelroRel.Server
             }
         }
 
-        /// <summary>The stored items (with server fields account/user/from) as JSON, or null.</summary>
-        public string GetListJson(string list) { lock (sync) return lists.ContainsKey(list) ? new JArray(lists[list]).ToString(Formatting.None) : null; }
         /// <summary>The last accepted body posted to a form, as JSON, or null.</summary>
         public string GetForm(string name) { lock (sync) return Get(forms, name); }
         /// <summary>The push token of a user ("": sent without login), or null.</summary>
         public string GetPushToken(string user) { lock (sync) return Get(pushTokens, user); }
-        public string GetGeoPos(string user) { lock (sync) return Get(geoPos, user); }
-        public string[] GetExceptions() { lock (sync) return exceptions.ToArray(); }
-        /// <summary>"GET action" / "POST action" per call, oldest first.</summary>
-        public string[] GetRequests() { lock (sync) return requests.ToArray(); }
         /// <summary>The tokens currently valid for a user.</summary>
         public string[] GetTokens(string user) { lock (sync) return tokens.Where(t => t.Value == user).Select(t => t.Key).ToArray(); }
         /// <summary>Logs a user in as POST login would; returns the token.</summary>

@@ -135,7 +135,7 @@ namespace Xamarin.Forms.Platform.Android
                     if (indicator.IsRunning)
                         Line(depth, "(loading)");
                     break;
-                case BoxView box:
+                case BoxView box when box.HeightRequest >= 0 && box.HeightRequest <= 2:
                     Line(depth, "----");
                     break;
                 case ListView listView:

@@ -1,0 +1,169 @@
+// Stand-in of the phone's own part, which no app code does: starts the server stand-in (unless a URL
+// is given), launches the app's MainLauncher activity, and does what the user and the push service do:
+// taps, typing, the menu, back, push messages, new push tokens, the notification tray.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Android.App;
+using Android.Content;
+using Firebase.Messaging;
+using Plugin.Badge;
+using TelroRel;
+using TelroRel.Server;
+using Xamarin.Forms.Platform.Android;
+
+namespace Handset
+{
+    public class Phone : IDisposable
+    {
+        static readonly Assembly AppAssembly = typeof(TelroRel.Droid.TelroRel).Assembly;
+        readonly StringWriter log = new StringWriter();
+        readonly HashSet<Notification> shown = new HashSet<Notification>();
+        int intentsShown;
+
+        public PortalServer Server { get; private set; }
+        public HeadlessPlatform Platform { get; private set; }
+        // Intents the app handed to other apps, oldest first.
+        public List<Intent> Intents => Application.Intents;
+        public NotificationManager Notifications => (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);
+        // The notification tray; entry n is Tray[n - 1].
+        public List<Notification> Tray => Notifications.Tray.Values.ToList();
+        // The app's activity on top, null when none runs.
+        public Activity Top => Application.Activities.LastOrDefault();
+
+        // Starts the server stand-in unless url or TELROREL_URL names a server; launches the app.
+        public string Launch(string url = null)
+        {
+            url = url ?? Environment.GetEnvironmentVariable("TELROREL_URL");
+            if (string.IsNullOrEmpty(url))
+            {
+                Server = new PortalServer();
+                Server.Start();
+                url = Server.Url;
+            }
+            Config.Url = url;
+            Application.Reset(Path.Combine(Path.GetTempPath(), "telrorel-phone-" + Guid.NewGuid().ToString("N")));
+            CrossBadge.Current.ClearBadge();
+            App.layoutPage = null;
+            Platform = HeadlessPlatform.Init(Application.FilesDir);
+            Platform.Log = log;
+            Xamarin.Forms.DependencyService.RegisterSingleton<ITelroRel>(new TelroRel.Droid.TelroRel());
+            var launcher = AppAssembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            Platform.Run(() => Application.Context.StartActivity(new Intent(Application.Context, launcher)));
+            // The launcher activity hands over from a background task.
+            for (var end = DateTime.Now.AddSeconds(10); Top?.GetType() == launcher && DateTime.Now < end;)
+                Platform.Wait(TimeSpan.FromMilliseconds(50));
+            return Output();
+        }
+
+        // Runs one typed command; returns what the phone shows then.
+        public string Command(string line)
+        {
+            var words = line.Trim().Split(' ', 2);
+            var arg = words.Length > 1 ? words[1].Trim() : "";
+            try
+            {
+                if (Top == null && new[] { "menu", "tap", "type", "back" }.Contains(words[0]))
+                    return "The app is not running; open a notification (tray, open N).\n";
+                switch (words[0])
+                {
+                    case "screen": break;
+                    case "menu": Platform.Menu(arg == "" ? 0 : int.Parse(arg)); break;
+                    case "tap": Platform.Tap(int.Parse(arg)); break;
+                    case "type": Platform.Type(int.Parse(arg.Split(' ')[0]), arg.Contains(' ') ? arg.Substring(arg.IndexOf(' ') + 1) : ""); break;
+                    case "back": Back(); break;
+                    case "push": Push(Pairs(arg)); break;
+                    case "token": NewToken(arg); break;
+                    case "tray": return Tray.Count == 0 ? "(no notifications)\n" : string.Concat(Tray.Select(n => Describe(n) + "\n    " + n.ContentIntent?.Intent + "\n"));
+                    case "open": Open(int.Parse(arg)); break;
+                    case "wait": Platform.Wait(TimeSpan.FromSeconds(double.Parse(arg, CultureInfo.InvariantCulture))); break;
+                    case "": break;
+                    default: return "commands: screen, menu [N], tap N, type N text, back, push k=v ..., token T, tray, open N, wait S, quit\n";
+                }
+            }
+            catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is InvalidOperationException)
+            {
+                return "error: " + ex.Message + "\n";
+            }
+            return Output();
+        }
+
+        // The screen as text, or the home screen when no activity of the app runs.
+        public string Screen() => Top != null ? Platform.Screen() : "(home screen: the app is not running)"
+            + (((CrossBadge)CrossBadge.Current).Count > 0 ? " [app badge " + ((CrossBadge)CrossBadge.Current).Count + "]" : "") + "\n";
+
+        // Back: the app goes back a page or closes its menu; with nothing left, the activity gets OnBackPressed.
+        public void Back()
+        {
+            if (!Platform.Back())
+                Platform.Run(() => Top?.OnBackPressed());
+        }
+
+        // A push data message, delivered on the main thread to the app's MESSAGING_EVENT service.
+        public void Push(IDictionary<string, string> data) => Platform.Run(() => Service().OnMessageReceived(new RemoteMessage(data)));
+
+        // The push service hands out a new registration token.
+        public void NewToken(string token)
+        {
+            FirebaseMessaging.Instance.Token = token;
+            Platform.Run(() => Service().OnNewToken(token));
+        }
+
+        // Taps tray entry n: an auto-cancel entry leaves the tray; its intent starts.
+        public void Open(int n)
+        {
+            var notification = n >= 1 && n <= Tray.Count ? Tray[n - 1] : throw new ArgumentException("no notification " + n + " in the tray");
+            if (notification.AutoCancel)
+                Notifications.Tray.Remove(Notifications.Tray.First(e => e.Value == notification).Key);
+            Platform.Run(() => Application.Context.StartActivity(notification.ContentIntent.Intent));
+        }
+
+        // Switched off: the server stops, the app's activities end, the phone's storage is wiped.
+        public void Dispose()
+        {
+            Server?.Dispose();
+            Application.Activities.Clear();
+            if (Directory.Exists(Application.Storage))
+                Directory.Delete(Application.Storage, true);
+        }
+
+        static FirebaseMessagingService Service() => (FirebaseMessagingService)Activator.CreateInstance(AppAssembly.GetTypes()
+            .First(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT"))));
+
+        // "k=v k=v ...": a word without '=' belongs to the value before it, so values may hold blanks.
+        static Dictionary<string, string> Pairs(string text)
+        {
+            var pairs = new Dictionary<string, string>();
+            string key = null;
+            foreach (var word in text.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (word.Contains('='))
+                    pairs[key = word.Substring(0, word.IndexOf('='))] = word.Substring(word.IndexOf('=') + 1);
+                else if (key != null)
+                    pairs[key] += " " + word;
+            }
+            return pairs;
+        }
+
+        string Describe(Notification n) => "[" + (Tray.IndexOf(n) + 1) + "] " + n.Title + ": " + n.Text + " (channel " + n.ChannelId
+            + (n.Group == null ? "" : ", group " + n.Group) + (n.Number > 0 ? ", number " + n.Number : "") + ")";
+
+        // What happened since the last output (alerts, intents to other apps, new notifications), then the screen.
+        string Output()
+        {
+            var screen = Screen();
+            var text = new StringBuilder(log.ToString());
+            log.GetStringBuilder().Clear();
+            foreach (var intent in Intents.Skip(intentsShown))
+                text.AppendLine("INTENT to " + Application.Context.PackageManager.QueryIntentActivities(intent, 0)[0].ResolvePackageName + ": " + intent);
+            intentsShown = Intents.Count;
+            foreach (var n in Tray.Where(shown.Add))
+                text.AppendLine("NOTIFICATION " + Describe(n));
+            return text.Append(screen).ToString();
+        }
+    }
+}

@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.Content;
+using Plugin.Badge;
+using TelroRel.Server;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TelroRel.Tests
+{
+    /// <summary>The app as the user runs it: the Android head on the phone stand-in, against the server stand-in.</summary>
+    public class DeviceTests : IDisposable
+    {
+        readonly Handset.Phone phone = new Handset.Phone();
+
+        static Dictionary<string, string> Message => new Dictionary<string, string>
+        {
+            ["title"] = "Neu", ["body"] = "Ein neuer Beitrag", ["command"] = "news-4|newsdetail", ["badge"] = "2", ["channel"] = "verein", ["group"] = "g1"
+        };
+
+        public void Dispose() => phone.Dispose();
+
+        string Do(string command) => phone.Command(command);
+
+        /// <summary>The number of the element whose line, or a line below it, first holds text.</summary>
+        int Row(string text)
+        {
+            int n = 0;
+            foreach (var line in phone.Screen().Split('\n').Select(l => l.Trim()))
+            {
+                if (line.StartsWith("["))
+                    n = int.Parse(line.Substring(1, line.IndexOf(']') - 1));
+                if (line.Contains(text))
+                    return n;
+            }
+            throw new Xunit.Sdk.XunitException(text + " is not on the screen");
+        }
+
+        void Login()
+        {
+            phone.Launch();
+            Do("type " + Row("\"Benutzer\"") + " anna");
+            Do("type " + Row("\"Passwort\"") + " anna1");
+            Do("tap " + Row("\"Anmelden\""));
+        }
+
+        void Menu(string entry)
+        {
+            Do("menu");
+            Do("menu " + Row("\"" + entry + "\""));
+        }
+
+        void OpenNews(string caption)
+        {
+            Login();
+            Menu("Neuigkeiten");
+            Do("tap " + Row("\"" + caption + "\""));
+        }
+
+        [Fact]
+        public void LaunchShowsTheLoginPage()
+        {
+            var screen = phone.Launch();
+            Assert.Contains("== Anmeldung ==", screen);
+            Assert.Contains("entry \"Benutzer\"", screen);
+            Assert.IsType<TelroRel.Droid.MainActivity>(phone.Top);
+        }
+
+        [Fact]
+        public void LoginShowsTheStartPageAndTheInternMenu()
+        {
+            Login();
+            Assert.StartsWith("== Start ==", phone.Screen());
+            var menu = Do("menu");
+            Assert.Contains("label \"Meine Vereine\"", menu);
+            Assert.DoesNotContain("label \"Anmelden\"", menu);
+        }
+
+        [Fact]
+        public void ANewPushTokenReachesTheServer()
+        {
+            Login();
+            phone.NewToken("fcm-1");
+            Assert.Equal("fcm-1", phone.Server.GetPushToken("anna"));
+        }
+
+        [Fact]
+        public void APushMessageRaisesANotificationWithItsExtrasAndSetsTheAppBadge()
+        {
+            Login();
+            phone.Push(Message);
+            var n = Assert.Single(phone.Tray);
+            Assert.Equal(("Neu", "Ein neuer Beitrag", "verein", "g1", 2), (n.Title, n.Text, n.ChannelId, n.Group, n.Number));
+            Assert.Equal(new[] { "Neu", "Ein neuer Beitrag", "news-4|newsdetail", "2", "verein", "g1" },
+                new[] { "title", "message", "command", "badge", "channel", "group" }.Select(n.ContentIntent.Intent.GetStringExtra));
+            Assert.Equal("verein", phone.Notifications.Channels["verein"].Name);
+            Assert.Equal(2, ((CrossBadge)CrossBadge.Current).Count);
+        }
+
+        [Fact]
+        public void OpeningTheNotificationWhileTheAppRunsShowsThePushedPagesInOrder()
+        {
+            Login();
+            var main = phone.Top;
+            phone.Push(Message);
+            phone.Open(1);
+            Assert.Same(main, phone.Top);
+            Assert.Equal(new[] { "Neuigkeiten", "" }, ((NavigationPage)App.masterMainPage.Detail).Navigation.NavigationStack.Select(p => p.Title));
+            Assert.Equal("newsdetail", App.layoutPage.pageitem.name);
+            Assert.Empty(phone.Tray);
+        }
+
+        [Fact]
+        public void AMessageRefreshesTheVisibleList()
+        {
+            Login();
+            Menu("Neuigkeiten");
+            phone.Server.AddItem("news", "Vereinsfest", "Am Sonntag");
+            Assert.DoesNotContain("Vereinsfest", phone.Screen());
+            phone.Push(new Dictionary<string, string> { ["title"] = "Neu", ["body"] = "Ein neuer Beitrag" });
+            Assert.Contains("label \"Vereinsfest\"", phone.Screen());
+        }
+
+        [Fact]
+        public void ADialButtonStartsTheDialerWithTheNumber()
+        {
+            OpenNews("Neue Trainerin");
+            Do("tap " + Row("button \"089 123456\""));
+            Assert.Equal((Intent.ActionDial, "tel:089 123456"), (phone.Intents.Last().Action, phone.Intents.Last().Data.ToString()));
+        }
+
+        [Fact]
+        public void TheFileButtonDownloadsTheFileAndHandsItToAViewer()
+        {
+            OpenNews("Hallenplan");
+            Do("tap " + Row("Datei öffnen"));
+            var intent = phone.Intents.Last();
+            Assert.Equal((Intent.ActionView, "text/plain", "content://de.example.telrorel.fileprovider/external/Download/TelroRel/hallenplan.txt"), (intent.Action, intent.Type, intent.Data.ToString()));
+            Assert.Equal(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data/files/hallenplan.txt")),
+                File.ReadAllText(Path.Combine(Android.OS.Environment.ExternalStorageDirectory.Path, "Download/TelroRel/hallenplan.txt")));
+        }
+
+        [Fact]
+        public void CalendarAndContactButtonsStartTheirInsertIntents()
+        {
+            OpenNews("Sommerfest");
+            Do("tap " + Row("In den Kalender"));
+            var e = phone.Intents.Last();
+            Assert.Equal((Intent.ActionInsert, "content://com.android.calendar/events"), (e.Action, e.Data.ToString()));
+            Assert.Equal(new[] { "Sommerfest", "Feiern Sie mit uns!", "Vereinsheim", "Europe/Berlin" }, new[] { "title", "description", "eventLocation", "eventTimezone" }.Select(e.GetStringExtra));
+            Assert.Equal(new DateTimeOffset(2025, 7, 12, 13, 0, 0, TimeSpan.Zero).ToUnixTimeMilliseconds() / 60000, (long)e.Extras.Get("beginTime") / 60000);
+
+            Do("back");
+            Do("tap " + Row("\"Neue Trainerin\""));
+            Do("tap " + Row("Kontakt speichern"));
+            var c = phone.Intents.Last();
+            Assert.Equal((Intent.ActionInsert, "vnd.android.cursor.dir/contact"), (c.Action, c.Type));
+            Assert.Equal(new[] { "SC Süd", "Neue Trainerin", "089 123456", "0170 1234567", "maria@example.org", "tennis@example.org" },
+                new[] { "company", "name", "phone", "secondary_phone", "email", "secondary_email" }.Select(c.GetStringExtra));
+        }
+
+        [Fact]
+        public void StatusShowsTheAppVersion()
+        {
+            Login();
+            Menu("Info");
+            Assert.Contains("label \"Version 1.0/1 (online)\"", phone.Screen());
+        }
+
+        [Fact]
+        public void TheLayoutsBarBackColourReachesTheStatusBar()
+        {
+            var data = Directory.CreateTempSubdirectory().FullName;
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data")))
+                File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+            var layout = Path.Combine(data, "layout.json");
+            File.WriteAllText(layout, File.ReadAllText(layout).Replace("\"barback\", \"val\": \"#23408F\"", "\"barback\", \"val\": \"#AA1100\""));
+            using var server = new PortalServer(0, data);
+            server.Start();
+            Assert.StartsWith("== Anmeldung == status #AA1100", phone.Launch(server.Url));
+            Assert.Equal("#AA1100", phone.Top.Window.StatusBarColor.ToString());
+        }
+
+        [Fact]
+        public void ExitFinishesTheActivity()
+        {
+            Login();
+            var main = phone.Top;
+            Do("tap " + Row("button \"Beenden\""));
+            Assert.True(main.IsFinishing);
+            Assert.Null(phone.Top);
+        }
+    }
+}
