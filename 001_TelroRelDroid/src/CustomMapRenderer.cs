@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 using Android.Runtime;
@@ -41,6 +42,16 @@ namespace TelroRel.Droid
 
             // The adapter can only be set once the native map exists, which is first true here.
             NativeMap.SetInfoWindowAdapter(this);
+            NativeMap.InfoWindowClick += OnInfoWindowClick;
+        }
+
+        /// <summary>
+        /// A tap on a marker's info window runs the action of the pin at its position.
+        /// </summary>
+        void OnInfoWindowClick(object sender, GoogleMap.InfoWindowClickEventArgs e)
+        {
+            var pin = ((CustomMap)Element).CustomPins?.FirstOrDefault(p => p.Position.Latitude == e.Marker.Position.Latitude && p.Position.Longitude == e.Marker.Position.Longitude);
+            pin?.InvokeInfoWindow();
         }
 
         protected override MarkerOptions CreateMarker(Pin pin)

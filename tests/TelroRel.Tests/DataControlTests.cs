@@ -90,7 +90,7 @@ namespace TelroRel.Tests
                 cache: Cache("chat", new { id = "1", caption = "Anna", details = "siehe https://club.example/x bis dann", status = "l" },
                     new { id = "2", caption = "Ich", details = "Ok", status = "r" }, new { id = "3", icon = "foto.png", status = "i" }, new { id = "4", caption = "Heute" }));
             var screen = phone.Screen();
-            Assert.Contains("label \"Anna\nsiehe https://club.example/x bis dann\"", screen);
+            Assert.Contains("label \"Anna\n  siehe https://club.example/x bis dann\"", screen);
             Assert.Contains("link \"https://club.example/x\"", screen);
             Assert.Contains("image foto.png", screen);
             var lines = FindAll<ListView>().Single().ItemsSource.Cast<ChatItem>().ToList();

@@ -192,5 +192,68 @@ namespace TelroRel.Tests
             Assert.True(main.IsFinishing);
             Assert.Null(phone.Top);
         }
+
+        // The renderers of 001 on the platform stand-in.
+
+        [Fact]
+        public void OnlyACarouselCardWithATintColourIsTinted()
+        {
+            Login();
+            var screen = phone.Screen();
+            Assert.Contains("  image info.png\n    tinted #23408F", screen);
+            Assert.Single(screen.Split('\n'), l => l.Contains("tinted"));
+        }
+
+        [Fact]
+        public void ARoundedEditorGetsItsBorderAndHint()
+        {
+            Login();
+            Menu("Mehr");
+            Do("tap " + phone.Platform.Find("] Anfrage"));
+            Assert.Contains("min lines 5, border 2px #000000 radius 10, hint \"Ihre Nachricht\" in #D3D3D3", phone.Screen());
+        }
+
+        [Fact]
+        public void MapMarkersShowTheirColourAndTheInfoWindowOpensThePin()
+        {
+            Login();
+            Menu("Karte");
+            var screen = phone.Screen();
+            Assert.Contains("marker \"Sportplatz\" pinrot, info: Sportplatz / Hauptstraße 1", screen);
+            Assert.Contains("marker \"Vereinsheim\" pinpink", screen);
+            Assert.Contains("marker \"Tennishalle\" pingruen", screen);
+            Do("tap " + Row("pin \"Vereinsheim\""));
+            Assert.Contains("label \"Nr. 2\"", phone.Screen());
+        }
+
+        [Fact]
+        public void TappingTheSelectedTabRefreshesIt()
+        {
+            Login();
+            Menu("Verein");
+            Do("tap " + Row("\"Saisonstart\""));
+            Assert.StartsWith("== Saisonstart ==", phone.Screen());
+            Do("tap " + phone.Platform.Find("] Neuigkeiten*"));
+            Assert.Contains("search \"Suchen\"", phone.Screen());
+
+            Menu("Mehr");
+            Do("tap " + Row("\"TSV Nord\""));
+            Assert.StartsWith("== Peter Hof ==", phone.Screen());
+            Do("tap " + phone.Platform.Find("] Kontakte*"));
+            Assert.Contains("label \"TSV Nord\"", phone.Screen());
+            Assert.DoesNotContain("== Peter Hof ==", phone.Screen());
+        }
+
+        [Fact]
+        public void TabBadgesFollowRefreshbadges()
+        {
+            Login();
+            Menu("Verein");
+            Assert.Contains("[1] Neuigkeiten* (4 #FFFFFF on #A0FFA500) [2] Termine (2 ", phone.Screen());
+            phone.Server.AddItem("termine", "Sitzung");
+            phone.Platform.Run(() => App.masterMainPage.RefreshBadges(true));
+            var tabs = phone.Screen().Split('\n')[1];
+            Assert.Contains("[1] Neuigkeiten* [2] Termine (1 #FFFFFF on #A0FFA500) [3] Übersicht (" + App.masterMainPage.badges["badge"] + " ", tabs);
+        }
     }
 }

@@ -79,7 +79,7 @@ namespace TelroRel.Tests
             Open(phone, "chat");
             phone.Type(phone.Find("entry"), "Bis morgen");
             phone.Tap(phone.Find("button \"Senden\""));
-            Assert.Contains("label \"Anna Berger\nBis morgen\"", phone.Screen());
+            Assert.Contains("label \"Anna Berger\n  Bis morgen\"", phone.Screen());
             Assert.Equal("", ((Entry)App.layoutPage.postFields["text"]).Text);
             var own = FindAll<ListView>().Single().ItemsSource.Cast<ChatItem>().Last();
             Assert.Equal(AppColors.ChatMe, own.Color);

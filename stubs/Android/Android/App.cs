@@ -340,5 +340,9 @@ namespace Android.Content.Res
     public class Resources
     {
         public Configuration Configuration { get; } = new Configuration();
+
+        // The name of an app drawable, from the ids of <assembly>.Resource.Drawable.
+        public string GetResourceEntryName(int resid) => AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(a.GetName().Name + ".Resource+Drawable")).Where(t => t != null)
+            .SelectMany(t => t.GetFields()).First(f => f.IsLiteral && (int)f.GetRawConstantValue() == resid).Name;
     }
 }

@@ -45,7 +45,6 @@ namespace Xamarin.Forms.Platform.Android
                 Device.Info = new HeadlessDeviceInfo();
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();
                 MessagingCenter.Subscribe<Page, AlertArguments>(Current, Page.AlertSignalName, (page, args) => Current.ShowAlert(args));
-                Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             }
             Current.mainThread = Thread.CurrentThread.ManagedThreadId;
             SetSynchronizationContext(Current);
@@ -216,11 +215,12 @@ namespace Xamarin.Forms.Platform.Android
                 if (!before.Contains(page))
                     page.SendAppearing();
             }
-            Rendered?.Invoke();
+            if (Shown != null && text == null)
+            {
+                now.ForEach(Shown);
+                Walk(now.LastOrDefault(), 0);
+            }
         }
-
-        /// <summary>Called after each render; renderers follow the screen from here.</summary>
-        public event Action Rendered;
 
         /// <summary>The chain of pages on screen, from the application's main page down.</summary>
         public static List<Page> VisiblePages()

@@ -1,8 +1,12 @@
 // Stand-in of Xamarin.Forms' Android platform: Forms.Init, FormsAppCompatActivity, ToAndroid and the
 // renderer bases, each keeping a native stand-in view (Android.Widget, Gms map, Material tab bars).
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using Android.Graphics;
+using Android.Graphics.Drawables;
 using Android.Content;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
@@ -23,12 +27,29 @@ namespace Xamarin.Forms
     {
         static readonly Func<string> StatusBar = () => AApplication.Activities.LastOrDefault()?.Window.StatusBarColor is { A: > 0 } color ? "status " + color : "";
 
-        // Starts the headless platform on the phone's app storage; the header shows the status bar colour.
+        static readonly ConditionalWeakTable<VisualElement, object> Renderers = new ConditionalWeakTable<VisualElement, object>();
+
+        // Starts the headless platform on the phone's app storage and registers the app's renderers;
+        // the header shows the status bar colour.
         public static void Init(Context activity, Bundle bundle)
         {
             HeadlessPlatform.Init(AApplication.FilesDir);
+            Internals.Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             if (!HeadlessPlatform.HeaderParts.Contains(StatusBar))
+            {
                 HeadlessPlatform.HeaderParts.Add(StatusBar);
+                HeadlessPlatform.Current.Shown += Render;
+            }
+        }
+
+        // An element on screen whose type has a renderer (ExportRenderer) gets one, made with the activity.
+        static void Render(VisualElement element)
+        {
+            if (Renderers.TryGetValue(element, out _) || Internals.Registrar.Registered.GetHandlerTypeForObject(element) is not Type type)
+                return;
+            var renderer = (IVisualElementRenderer)Activator.CreateInstance(type, AApplication.Activities.LastOrDefault() ?? AApplication.Context);
+            Renderers.Add(element, renderer);
+            renderer.SetElement(element);
         }
     }
 }
@@ -53,7 +74,12 @@ namespace Xamarin.Forms.Platform.Android
         public TElement NewElement { get; } = newElement;
     }
 
-    public abstract class VisualElementRenderer<TElement>(Context context) : ViewGroup(context) where TElement : VisualElement
+    public interface IVisualElementRenderer
+    {
+        void SetElement(VisualElement element);
+    }
+
+    public abstract class VisualElementRenderer<TElement>(Context context) : ViewGroup(context), IVisualElementRenderer where TElement : VisualElement
     {
         public TElement Element { get; private set; }
         public ViewGroup ViewGroup => this;
@@ -67,9 +93,15 @@ namespace Xamarin.Forms.Platform.Android
             if (old != null)
                 old.PropertyChanged -= OnElementPropertyChanged;
             if ((Element = (TElement)element) != null)
+            {
                 Element.PropertyChanged += OnElementPropertyChanged;
+                HeadlessPlatform.RendererLines.AddOrUpdate(Element, Describe);
+            }
             OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
         }
+
+        // What the native view shows, for the screen.
+        protected virtual string Describe() => "";
     }
 
     // Makes its native control (by create) when it first gets an element.
@@ -88,11 +120,20 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    public class ImageRenderer(Context context) : ViewRenderer<Image, ImageView>(context, c => new ImageView(c)) { }
+    public class ImageRenderer(Context context) : ViewRenderer<Image, ImageView>(context, c => new ImageView(c))
+    {
+        protected override string Describe() => Control?.ColorFilter is PorterDuffColorFilter tint ? "tinted " + tint.Color : "";
+    }
 
-    public class EditorRenderer(Context context) : ViewRenderer<Editor, EditText>(context, c => new EditText(c)) { }
+    public class EditorRenderer(Context context) : ViewRenderer<Editor, EditText>(context, c => new EditText(c))
+    {
+        protected override string Describe() => Control == null ? "" : "min lines " + Control.MinLines
+            + (Control.Background is GradientDrawable border ? ", border " + border.Stroke.Width + "px " + border.Stroke.Color + " radius " + border.CornerRadius : "")
+            + (Control.Hint == null ? "" : ", hint \"" + Control.Hint + "\" in " + Control.HintTextColor);
+    }
 
-    // The tabs in a TabLayout, or at the bottom in a BottomNavigationView, inside a bar layout.
+    // The tabs in a TabLayout, or at the bottom in a BottomNavigationView, inside a bar layout. A tap on
+    // a tab selects it there; the screen shows the tab's badge.
     public class TabbedPageRenderer(Context context) : VisualElementRenderer<TabbedPage>(context), TabLayout.IOnTabSelectedListener
     {
         protected override void OnElementChanged(ElementChangedEventArgs<TabbedPage> e)
@@ -102,13 +143,26 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             var bar = new LinearLayout(Context);
             var tabs = new TabLayout(Context);
-            foreach (var page in e.NewElement.Children)
-                tabs.AddTab(tabs.NewTab()).Text = page.Title;
+            var bottom = PlatformConfiguration.AndroidSpecific.TabbedPage.GetToolbarPlacement(e.NewElement) == ToolbarPlacement.Bottom ? new BottomNavigationView(Context) : null;
+            for (int i = 0; i < e.NewElement.Children.Count; i++)
+            {
+                var tab = tabs.AddTab(tabs.NewTab());
+                int id = tab.Position;
+                tab.Text = e.NewElement.Children[i].Title;
+                HeadlessPlatform.RendererTaps.AddOrUpdate(e.NewElement.Children[i], bottom == null ? () => tabs.SelectTab(tab) : () => { bottom.Select(id); Element.CurrentPage = Element.Children[id]; });
+                HeadlessPlatform.RendererLines.AddOrUpdate(e.NewElement.Children[i], () => Describe(bottom == null ? tab.Badge : bottom.Badges.GetValueOrDefault(id)));
+            }
             tabs.AddOnTabSelectedListener(this);
-            var bottom = PlatformConfiguration.AndroidSpecific.TabbedPage.GetToolbarPlacement(e.NewElement) == ToolbarPlacement.Bottom;
-            bar.AddView(bottom ? new BottomNavigationView(Context) : tabs);
+            var current = Math.Max(0, e.NewElement.Children.IndexOf(e.NewElement.CurrentPage));
+            if (bottom == null)
+                tabs.SelectTab(tabs.GetTabAt(current));
+            else
+                bottom.SelectedItemId = current;
+            bar.AddView(bottom ?? (AView)tabs);
             AddView(bar);
         }
+
+        static string Describe(Google.Android.Material.Badge.BadgeDrawable badge) => badge?.IsVisible == true ? " (" + badge.Text + " " + badge.BadgeTextColor + " on " + badge.BackgroundColor + ")" : "";
 
         public void OnTabSelected(TabLayout.Tab tab) => Element.CurrentPage = Element.Children[tab.Position];
         public void OnTabUnselected(TabLayout.Tab tab) { }
@@ -118,6 +172,7 @@ namespace Xamarin.Forms.Platform.Android
 
 namespace Xamarin.Forms.Maps.Android
 {
+    // A marker for each pin, made anew when the pins change; a tap on a pin taps its marker's info window.
     public class MapRenderer(Context context) : ViewRenderer<Map, MapView>(context, c => new MapView(c))
     {
         protected GoogleMap NativeMap => Control?.Map;
@@ -127,11 +182,27 @@ namespace Xamarin.Forms.Maps.Android
             var first = Control == null;
             base.OnElementChanged(e);
             if (first && Control != null)
+            {
                 OnMapReady(NativeMap);
+                Element.Pins.CollectionChanged += (sender, args) => AddMarkers();
+                AddMarkers();
+            }
         }
 
-        // The map is ready: a marker for each pin.
-        protected virtual void OnMapReady(GoogleMap map) => Element.Pins.ToList().ForEach(pin => map.AddMarker(CreateMarker(pin)));
+        void AddMarkers()
+        {
+            NativeMap.Clear();
+            foreach (var pin in Element.Pins)
+            {
+                var marker = NativeMap.AddMarker(CreateMarker(pin));
+                HeadlessPlatform.RendererTaps.AddOrUpdate(pin, () => NativeMap.TapInfoWindow(marker));
+            }
+        }
+
+        protected override string Describe() => string.Join("\n", NativeMap.Markers.Select(m => "marker \"" + m.Title + "\" " + AApplication.Context.Resources.GetResourceEntryName(m.Icon.ResourceId)
+            + ", info: " + (NativeMap.InfoWindowAdapter?.GetInfoContents(m) is ViewGroup info ? string.Join(" / ", Enumerable.Range(0, info.ChildCount).Select(i => (info.GetChildAt(i) as TextView)?.Text)) : m.Title + " / " + m.Snippet)));
+
+        protected virtual void OnMapReady(GoogleMap map) { }
 
         protected virtual MarkerOptions CreateMarker(Pin pin) => new MarkerOptions().SetPosition(new LatLng(pin.Position.Latitude, pin.Position.Longitude)).SetTitle(pin.Label).SetSnippet(pin.Address);
     }

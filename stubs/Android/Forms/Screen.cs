@@ -25,8 +25,12 @@ namespace Xamarin.Forms.Platform.Android
         public List<Item> Items = new List<Item>();
         /// <summary>Further header parts (status colour) that the Android stand-in adds.</summary>
         public static List<Func<string>> HeaderParts = new List<Func<string>>();
-        /// <summary>Lines that renderers add below the element they render.</summary>
+        /// <summary>Lines that renderers add below the element they render (after a tab's title).</summary>
         public static ConditionalWeakTable<VisualElement, Func<string>> RendererLines = new ConditionalWeakTable<VisualElement, Func<string>>();
+        /// <summary>What a tap on a tab, pin or other element does through its renderer's native view.</summary>
+        public static ConditionalWeakTable<object, Action> RendererTaps = new ConditionalWeakTable<object, Action>();
+        /// <summary>Called for each element on screen after each step; renderers are made from here.</summary>
+        public event Action<VisualElement> Shown;
 
         readonly ConditionalWeakTable<object, View> carouselItems = new ConditionalWeakTable<object, View>();
         StringBuilder text;
@@ -52,19 +56,21 @@ namespace Xamarin.Forms.Platform.Android
                 Walk(flyout.Flyout, 0);
                 text.AppendLine("-- page --");
             }
-            foreach (var tabbed in pages.OfType<TabbedPage>())
+            foreach (var multi in pages.Where(p => p is TabbedPage || p is CarouselPage))
             {
-                text.Append("tabs:");
-                foreach (var child in tabbed.Children)
+                text.Append(multi is TabbedPage ? "tabs:" : "pages:");
+                foreach (var child in ((IElementController)multi).LogicalChildren.OfType<Page>())
                 {
-                    text.Append(" [" + Add(new Item { Target = child }) + "] " + child.Title + (child == tabbed.CurrentPage ? "*" : ""));
+                    text.Append(" [" + Add(new Item { Target = child }) + "] " + child.Title + (pages.Contains(child) ? "*" : ""));
                     if (RendererLines.TryGetValue(child, out Func<string> badge))
                         text.Append(badge());
                 }
                 text.AppendLine();
             }
             Walk(pages.LastOrDefault(), 0);
-            return text.ToString();
+            var screen = text.ToString();
+            text = null;
+            return screen;
         }
 
         int Add(Item item)
@@ -75,10 +81,12 @@ namespace Xamarin.Forms.Platform.Android
 
         void Line(int depth, string line, Item item = null)
         {
+            if (text == null || line == "")
+                return;
             text.Append(new string(' ', depth * 2));
             if (item != null)
                 text.Append("[" + Add(item) + "] ");
-            text.AppendLine(line);
+            text.AppendLine(line.Replace("\n", "\n" + new string(' ', depth * 2)));
         }
 
         static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
@@ -87,6 +95,8 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (element is VisualElement ve && !ve.IsVisible)
                 return;
+            if (element is VisualElement shown)
+                Shown?.Invoke(shown);
             var view = element as View;
             var tap = view != null && Tappable(view) ? new Item { Target = view } : null;
             switch (element)
@@ -155,7 +165,7 @@ namespace Xamarin.Forms.Platform.Android
                 case Map map:
                     Line(depth, "map" + (map.VisibleRegion == null ? "" : " center " + map.VisibleRegion.Center.Latitude + "/" + map.VisibleRegion.Center.Longitude + " radius " + map.VisibleRegion.Radius.Kilometers + " km"));
                     foreach (var pin in map.Pins)
-                        Line(depth + 1, "pin \"" + pin.Label + "\" " + pin.Address + " (" + pin.Position.Latitude + "/" + pin.Position.Longitude + ")");
+                        Line(depth + 1, "pin \"" + pin.Label + "\" " + pin.Address + " (" + pin.Position.Latitude + "/" + pin.Position.Longitude + ")", new Item { Target = pin });
                     break;
                 case Layout<View> layout:
                     if (tap != null)
@@ -214,6 +224,11 @@ namespace Xamarin.Forms.Platform.Android
             var item = Get(n);
             Run(() =>
             {
+                if (RendererTaps.TryGetValue(item.Target, out Action tap))
+                {
+                    tap();
+                    return;
+                }
                 switch (item.Target)
                 {
                     case Button button:
@@ -232,8 +247,11 @@ namespace Xamarin.Forms.Platform.Android
                         foreach (var recognizer in span.GestureRecognizers.OfType<TapGestureRecognizer>())
                             recognizer.SendTapped(item.Owner);
                         break;
-                    case Page page:
-                        ((TabbedPage)page.Parent).CurrentPage = page;
+                    case Page page when page.Parent is TabbedPage tabbed:
+                        tabbed.CurrentPage = page;
+                        break;
+                    case ContentPage page:
+                        ((CarouselPage)page.Parent).CurrentPage = page;
                         break;
                     case View view:
                         foreach (var recognizer in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())

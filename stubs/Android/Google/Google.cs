@@ -1,7 +1,7 @@
 // Stand-in of Firebase (Firebase, Firebase.Messaging, Firebase.Installations), Google Play services
 // (Android.Gms.Tasks, Android.Gms.Maps, Android.Gms.Maps.Model) and Material (Google.Android.Material.Tabs,
-// Google.Android.Material.BottomNavigation): the push token the device hands out, messages it delivers
-// to the app's service, a map that keeps its markers, tab bars that tell their listeners of taps.
+// .BottomNavigation, .Badge): the push token the device hands out, messages it delivers to the app's
+// service, a map that keeps its markers, tab bars that tell their listeners of taps and keep badges.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,7 +76,16 @@ namespace Android.Gms.Maps
             View GetInfoWindow(Marker marker);
         }
 
+        public class InfoWindowClickEventArgs(Marker marker) : EventArgs
+        {
+            public Marker Marker { get; } = marker;
+        }
+
         public List<Marker> Markers { get; } = new List<Marker>();
+        public event EventHandler<InfoWindowClickEventArgs> InfoWindowClick;
+        public void Clear() => Markers.Clear();
+        // The user taps the info window of marker.
+        public void TapInfoWindow(Marker marker) => InfoWindowClick?.Invoke(this, new InfoWindowClickEventArgs(marker));
         public IInfoWindowAdapter InfoWindowAdapter { get; private set; }
         public void SetInfoWindowAdapter(IInfoWindowAdapter adapter) => InfoWindowAdapter = adapter;
 
@@ -135,12 +144,16 @@ namespace Google.Android.Material.Tabs
         {
             public int Position { get; internal set; }
             public string Text { get; set; }
+            public Badge.BadgeDrawable Badge { get; private set; }
+            public Badge.BadgeDrawable OrCreateBadge => Badge ??= new Badge.BadgeDrawable();
+            public void RemoveBadge() => Badge = null;
         }
 
         readonly List<IOnTabSelectedListener> listeners = new List<IOnTabSelectedListener>();
         public List<Tab> Tabs { get; } = new List<Tab>();
         public Tab SelectedTab { get; private set; }
         public Tab NewTab() => new Tab();
+        public Tab GetTabAt(int index) => Tabs[index];
 
         public Tab AddTab(Tab tab)
         {
@@ -182,6 +195,10 @@ namespace Google.Android.Material.BottomNavigation
 
         IOnNavigationItemReselectedListener reselected;
         public int SelectedItemId { get; set; }
+        // The badges on the items, by item id.
+        public Dictionary<int, Badge.BadgeDrawable> Badges { get; } = new Dictionary<int, Badge.BadgeDrawable>();
+        public Badge.BadgeDrawable GetOrCreateBadge(int menuItemId) => Badges.TryGetValue(menuItemId, out var badge) ? badge : Badges[menuItemId] = new Badge.BadgeDrawable();
+        public void RemoveBadge(int menuItemId) => Badges.Remove(menuItemId);
         public void SetOnNavigationItemReselectedListener(IOnNavigationItemReselectedListener listener) => reselected = listener;
 
         // A tap on item id: a reselect when it is the selected one already.
@@ -191,5 +208,18 @@ namespace Google.Android.Material.BottomNavigation
                 reselected?.OnNavigationItemReselected(new Item(id));
             SelectedItemId = id;
         }
+    }
+}
+
+namespace Google.Android.Material.Badge
+{
+    // A badge on a tab or a navigation item: its text and colours, shown while visible.
+    public class BadgeDrawable
+    {
+        public string Text { get; set; }
+        public global::Android.Graphics.Color BackgroundColor { get; set; }
+        public global::Android.Graphics.Color BadgeTextColor { get; set; }
+        public bool IsVisible { get; private set; } = true;
+        public void SetVisible(bool visible) => IsVisible = visible;
     }
 }
