@@ -50,13 +50,14 @@ namespace Handset
             CrossBadge.Current.ClearBadge();
             App.layoutPage = null;
             Platform = HeadlessPlatform.Init(Application.FilesDir);
+            Platform.Clear();
             Platform.Log = log;
             Xamarin.Forms.DependencyService.RegisterSingleton<ITelroRel>(new TelroRel.Droid.TelroRel());
             var launcher = AppAssembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Platform.Run(() => Application.Context.StartActivity(new Intent(Application.Context, launcher)));
             // The launcher activity hands over from a background task.
-            for (var end = DateTime.Now.AddSeconds(10); Top?.GetType() == launcher && DateTime.Now < end;)
-                Platform.Wait(TimeSpan.FromMilliseconds(50));
+            for (var end = DateTime.Now.AddSeconds(10); Top?.GetType() == launcher && DateTime.Now < end; Platform.RunUntilIdle())
+                System.Threading.Thread.Sleep(20);
             return Output();
         }
 
@@ -81,8 +82,10 @@ namespace Handset
                     case "tray": return Tray.Count == 0 ? "(no notifications)\n" : string.Concat(Tray.Select(n => Describe(n) + "\n    " + n.ContentIntent?.Intent + "\n"));
                     case "open": Open(int.Parse(arg)); break;
                     case "wait": Platform.Wait(TimeSpan.FromSeconds(double.Parse(arg, CultureInfo.InvariantCulture))); break;
+                    case "geo": Geo(arg); break;
+                    case "network": Network(arg == "on" || (arg == "off" ? false : throw new ArgumentException("network on or network off"))); break;
                     case "": break;
-                    default: return "commands: screen, menu [N], tap N, type N text, back, push k=v ..., token T, tray, open N, wait S, quit\n";
+                    default: return "commands: screen, menu [N], tap N, type N text, back, push k=v ..., token T, tray, open N, wait S, geo LAT LON [ALT], geo off, network on|off, quit\n";
                 }
             }
             catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is InvalidOperationException)
@@ -122,10 +125,31 @@ namespace Handset
             Platform.Run(() => Application.Context.StartActivity(notification.ContentIntent.Intent));
         }
 
-        // Switched off: the server stops, the app's activities end, the phone's storage is wiped.
+        // "LAT LON [ALT]" (invariant numbers) becomes the phone's position; "off" switches location off.
+        public void Geo(string arg)
+        {
+            var n = arg == "off" ? null : arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+            Application.Position = n == null ? null : n.Length == 2 || n.Length == 3 ? (n[0], n[1], n.Length == 3 ? n[2] : null) : throw new ArgumentException("geo LAT LON [ALT] or geo off");
+        }
+
+        // The phone loses or gets its connection: the server it started stops or goes on answering.
+        public void Network(bool online)
+        {
+            if (online == Application.Online)
+                return;
+            Application.Online = online;
+            if (online)
+                Server?.Start();
+            else
+                Server?.Stop();
+        }
+
+        // Switched off: the server stops, the app's activities end, the phone's storage is wiped,
+        // location goes off and the connection back on.
         public void Dispose()
         {
             Server?.Dispose();
+            (Application.Position, Application.Online) = (null, true);
             Application.Activities.Clear();
             if (Directory.Exists(Application.Storage))
                 Directory.Delete(Application.Storage, true);

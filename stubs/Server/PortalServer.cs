@@ -149,6 +149,8 @@ namespace TelroRel.Server
                     string name;
                     if (tokens.TryGetValue(token, out name)) user = FindUser(name); else badToken = true;
                 }
+                // Without a token the app sends its position with every call.
+                if (Get(par, "geopos") != null) geoPos[user?.user ?? ""] = Get(par, "geopos");
                 if (action.StartsWith("exeption:"))
                 {
                     // Raw text to the end of the query (it may hold '&').
@@ -364,6 +366,8 @@ namespace TelroRel.Server
         public string GetForm(string name) { lock (sync) return Get(forms, name); }
         /// <summary>The push token of a user ("": sent without login), or null.</summary>
         public string GetPushToken(string user) { lock (sync) return Get(pushTokens, user); }
+        /// <summary>The last position a user sent ("": sent along with a call without login), or null.</summary>
+        public string GetGeoPos(string user) { lock (sync) return Get(geoPos, user); }
         /// <summary>The tokens currently valid for a user.</summary>
         public string[] GetTokens(string user) { lock (sync) return tokens.Where(t => t.Value == user).Select(t => t.Key).ToArray(); }
         /// <summary>Logs a user in as POST login would; returns the token.</summary>

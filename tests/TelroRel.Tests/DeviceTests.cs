@@ -193,6 +193,78 @@ namespace TelroRel.Tests
             Assert.Null(phone.Top);
         }
 
+        // The phone's own services: Xamarin.Essentials' stand-in.
+
+        [Fact]
+        public void ALinkButtonOpensTheBrowser()
+        {
+            Login();
+            Do("tap " + Row("button \"Vereinsseite\""));
+            Assert.Equal("Intent { act=android.intent.action.VIEW dat=https://example.org/verein }", phone.Intents.Last().ToString());
+        }
+
+        [Fact]
+        public void AChatLinkOpensTheBrowser()
+        {
+            Login();
+            Menu("Chat");
+            Do("tap " + Row("link \"https://example.org/fest\""));
+            Assert.Equal((Intent.ActionView, "https://example.org/fest"), (phone.Intents.Last().Action, phone.Intents.Last().Data.ToString()));
+        }
+
+        [Fact]
+        public void TelAndMailtoLinksInAWebViewStartTheDialerAndTheMailApp()
+        {
+            OpenNews("Neue Trainerin");
+            Do("tap " + Row("link \"tel:"));
+            Assert.Equal((Intent.ActionDial, "tel:089 123456"), (phone.Intents.Last().Action, phone.Intents.Last().Data.ToString()));
+            Do("tap " + Row("link \"mailto:"));
+            Assert.Equal((Intent.ActionSendto, "mailto:maria@example.org"), (phone.Intents.Last().Action, phone.Intents.Last().Data.ToString()));
+        }
+
+        [Fact]
+        public void AKnownPositionShowsIfgeoAndTravelsWithTheCallsBeforeLogin()
+        {
+            Do("geo 48.1 11.5");
+            Login();
+            Assert.Equal("48,1/11,5/", phone.Server.GetGeoPos(""));
+            Assert.Contains("label \"Standort bekannt\"", phone.Screen());
+            Assert.DoesNotContain("Standort unbekannt", phone.Screen());
+        }
+
+        [Fact]
+        public void WithoutAPositionIfnotgeoShows()
+        {
+            Login();
+            Assert.Contains("label \"Standort unbekannt\"", phone.Screen());
+            Assert.DoesNotContain("Standort bekannt", phone.Screen());
+        }
+
+        [Fact]
+        public void ANewPositionReachesTheServerWithTheNextTick()
+        {
+            Login();
+            Do("geo 48.2 11.6 520");
+            Do("wait 119");
+            Assert.Null(phone.Server.GetGeoPos("anna"));
+            Do("wait 1");
+            Assert.Equal("48,2/11,6/520", phone.Server.GetGeoPos("anna"));
+        }
+
+        [Fact]
+        public void OfflineAListReloadsFromItsCacheAndNetworkOfflineShows()
+        {
+            Login();
+            Menu("Neuigkeiten");
+            Do("network off");
+            phone.Server.AddItem("news", "Vereinsfest");
+            Menu("Start");
+            Assert.Contains("label \"Offline\"", phone.Screen());
+            Menu("Neuigkeiten");
+            Assert.Contains("label \"Hallenplan\"", phone.Screen());
+            Assert.DoesNotContain("Vereinsfest", phone.Screen());
+        }
+
         // The renderers of 001 on the platform stand-in.
 
         [Fact]

@@ -4,6 +4,7 @@
 // package, version and permissions come from the app's AndroidManifest.xml (copied beside the build).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -96,6 +97,10 @@ namespace Android.App
         // Intents handed to other apps (dialer, viewer, browser, calendar, contacts).
         public static List<Intent> Intents { get; } = new List<Intent>();
         internal static HashSet<string> Granted = new HashSet<string>();
+        // The phone's position (latitude, longitude, altitude), null while location is switched off,
+        // and its connection; the device sets both.
+        public static (double, double, double?)? Position { get; set; }
+        public static bool Online { get; set; } = true;
 
         internal static XElement Manifest => manifest ??= XElement.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
         internal static string Package => (string)Manifest.Attribute("package");
@@ -105,6 +110,8 @@ namespace Android.App
         // A phone afresh: storage at root, no activities, intents, grants, notifications or push token.
         public static void Reset(string root)
         {
+            // The phone's locale is German, as the app's texts are.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             Storage = root;
             Activities.Clear();
             Intents.Clear();
@@ -249,7 +256,8 @@ namespace Android.Content
 
     public class Intent
     {
-        public const string ActionView = "android.intent.action.VIEW", ActionDial = "android.intent.action.DIAL", ActionInsert = "android.intent.action.INSERT";
+        public const string ActionView = "android.intent.action.VIEW", ActionDial = "android.intent.action.DIAL", ActionInsert = "android.intent.action.INSERT",
+            ActionSendto = "android.intent.action.SENDTO", ExtraSubject = "android.intent.extra.SUBJECT", ExtraText = "android.intent.extra.TEXT";
         readonly Bundle extras = new Bundle();
 
         public Intent(string action) => Action = action;
@@ -310,6 +318,7 @@ namespace Android.Content.PM
         static readonly (string app, Func<Intent, bool> handles)[] Apps =
         {
             ("com.android.dialer", i => i.Action == Intent.ActionDial && i.Data?.ToString().StartsWith("tel:") == true),
+            ("com.android.email", i => i.Action == Intent.ActionSendto && i.Data?.ToString().StartsWith("mailto:") == true),
             ("com.android.browser", i => i.Action == Intent.ActionView && i.Data?.ToString().StartsWith("http") == true),
             ("com.android.viewer", i => i.Action == Intent.ActionView && i.Data != null),
             ("com.android.calendar", i => i.Action == Intent.ActionInsert && i.Data?.ToString() == "content://com.android.calendar/events"),

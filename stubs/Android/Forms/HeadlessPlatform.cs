@@ -54,6 +54,16 @@ namespace Xamarin.Forms.Platform.Android
             return Current;
         }
 
+        /// <summary>Drops the work and timers that an app run before left (the phone switched on afresh).</summary>
+        public void Clear()
+        {
+            lock (sync)
+            {
+                queue.Clear();
+                timers.Clear();
+            }
+        }
+
         /// <summary>The app's private storage (Environment.SpecialFolder.LocalApplicationData).</summary>
         public static string DataDir => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
@@ -133,25 +143,41 @@ namespace Xamarin.Forms.Platform.Android
                 DateTime next;
                 lock (sync)
                     next = timers.Count == 0 ? DateTime.MaxValue : timers.Min(t => t.due);
-                if (Volatile.Read(ref operations) == 0 && next > DateTime.Now.AddMilliseconds(500))
+                if (Volatile.Read(ref operations) == 0 && next > Now.AddMilliseconds(500))
                     return true;
-                var wait = next - DateTime.Now;
+                var wait = next - Now;
                 signal.WaitOne(wait < TimeSpan.Zero ? TimeSpan.Zero : wait > TimeSpan.FromMilliseconds(50) ? TimeSpan.FromMilliseconds(50) : wait);
             }
             return false;
         }
 
-        /// <summary>Runs the main thread for the given time, timers included.</summary>
+        /// <summary>
+        /// Lets the given time pass on the main thread, timers included. While nothing is queued
+        /// and no async operation is under way, its clock moves on at once to the next timer.
+        /// </summary>
         public void Wait(TimeSpan time)
         {
-            var end = DateTime.Now + time;
-            while (DateTime.Now < end)
+            var end = Now + time;
+            while (Now < end)
             {
-                if (!RunOne())
+                if (RunOne())
+                    continue;
+                if (Volatile.Read(ref operations) != 0)
+                {
                     signal.WaitOne(TimeSpan.FromMilliseconds(20));
+                    continue;
+                }
+                DateTime next;
+                lock (sync)
+                    next = timers.Count == 0 ? end : timers.Min(t => t.due);
+                skipped += (next < end ? next : end) - Now;
             }
             RunUntilIdle();
         }
+
+        // The main thread's clock, for its timers: real time plus the time that Wait skipped.
+        TimeSpan skipped;
+        DateTime Now => DateTime.Now + skipped;
 
         bool RunOne()
         {
@@ -162,7 +188,7 @@ namespace Xamarin.Forms.Platform.Android
                     action = queue.Dequeue();
                 else
                 {
-                    var i = timers.FindIndex(t => t.due <= DateTime.Now);
+                    var i = timers.FindIndex(t => t.due <= Now);
                     if (i >= 0)
                     {
                         var timer = timers[i];
@@ -171,7 +197,7 @@ namespace Xamarin.Forms.Platform.Android
                         {
                             if (timer.callback())
                                 lock (sync)
-                                    timers.Add((DateTime.Now + timer.interval, timer.interval, timer.callback));
+                                    timers.Add((Now + timer.interval, timer.interval, timer.callback));
                         };
                     }
                 }
@@ -257,7 +283,7 @@ namespace Xamarin.Forms.Platform.Android
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             lock (sync)
-                timers.Add((DateTime.Now + interval, interval, callback));
+                timers.Add((Now + interval, interval, callback));
             signal.Set();
         }
 

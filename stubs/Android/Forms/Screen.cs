@@ -3,9 +3,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using Plugin.Badge;
 using Xamarin.Forms.Maps;
 
@@ -137,6 +139,9 @@ namespace Xamarin.Forms.Platform.Android
                     break;
                 case WebView web:
                     Line(depth, "web " + (web.Source is UrlWebViewSource url ? url.Url : "html: " + (web.Source as HtmlWebViewSource)?.Html), tap);
+                    // Each link of its HTML, to tap as the user taps it in the page.
+                    foreach (Match link in Regex.Matches((web.Source as HtmlWebViewSource)?.Html ?? "", "<a\\s[^>]*href=\"([^\"]*)\""))
+                        Line(depth + 1, "link \"" + link.Groups[1].Value + "\"", new Item { Target = link.Groups[1].Value, Owner = web });
                     break;
                 case Image image:
                     Line(depth, "image " + Source(image.Source), tap);
@@ -163,9 +168,10 @@ namespace Xamarin.Forms.Platform.Android
                             Walk(CarouselItem(carousel, item), depth);
                     break;
                 case Map map:
-                    Line(depth, "map" + (map.VisibleRegion == null ? "" : " center " + map.VisibleRegion.Center.Latitude + "/" + map.VisibleRegion.Center.Longitude + " radius " + map.VisibleRegion.Radius.Kilometers + " km"));
+                    // Coordinates in the invariant form, whatever the phone's locale.
+                    Line(depth, "map" + (map.VisibleRegion == null ? "" : string.Create(CultureInfo.InvariantCulture, $" center {map.VisibleRegion.Center.Latitude}/{map.VisibleRegion.Center.Longitude} radius {map.VisibleRegion.Radius.Kilometers} km")));
                     foreach (var pin in map.Pins)
-                        Line(depth + 1, "pin \"" + pin.Label + "\" " + pin.Address + " (" + pin.Position.Latitude + "/" + pin.Position.Longitude + ")", new Item { Target = pin });
+                        Line(depth + 1, "pin \"" + pin.Label + "\" " + pin.Address + string.Create(CultureInfo.InvariantCulture, $" ({pin.Position.Latitude}/{pin.Position.Longitude})"), new Item { Target = pin });
                     break;
                 case Layout<View> layout:
                     if (tap != null)
@@ -242,6 +248,13 @@ namespace Xamarin.Forms.Platform.Android
                         break;
                     case Cell cell:
                         item.List.NotifyRowTapped(item.Row, cell);
+                        break;
+                    case string url when item.Owner is WebView web:
+                        // The web view asks before it follows a link; a link not cancelled is loaded.
+                        var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, url);
+                        web.SendNavigating(navigating);
+                        if (!navigating.Cancel)
+                            web.Source = new UrlWebViewSource { Url = url };
                         break;
                     case Span span:
                         foreach (var recognizer in span.GestureRecognizers.OfType<TapGestureRecognizer>())

@@ -1,5 +1,4 @@
-// Stand-in of Plugin.CurrentActivity, ZXing.Net.Mobile's Android set-up and Xamarin.Essentials' Android
-// platform calls (Xamarin.Essentials.Platform; the served netstandard Essentials has no such type).
+// Stand-in of Plugin.CurrentActivity and ZXing.Net.Mobile's Android set-up.
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -30,17 +29,6 @@ namespace ZXing.Net.Mobile.Android
     // Hands permission answers to waiting scanner requests; the app makes none.
     public static class PermissionsHandler
     {
-        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
-    }
-}
-
-namespace Xamarin.Essentials
-{
-    public static class Platform
-    {
-        public static Activity CurrentActivity { get; private set; }
-        public static void Init(Activity activity, Bundle bundle) => CurrentActivity = activity;
-        // Hands permission answers to waiting Essentials requests; its netstandard build makes none.
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
     }
 }
