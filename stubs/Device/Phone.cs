@@ -1,6 +1,7 @@
 // Stand-in of the phone's own part, which no app code does: starts the server stand-in (unless a URL
 // is given), launches the app's MainLauncher activity, and does what the user and the push service do:
-// taps, typing, the menu, back, push messages, new push tokens, the notification tray.
+// taps, typing, the menu, back, the app's icon, the fingerprint sensor, position and connection, push
+// messages, new push tokens, the notification tray.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,6 +11,7 @@ using System.Reflection;
 using System.Text;
 using Android.App;
 using Android.Content;
+using AndroidX.Core.Hardware.Fingerprint;
 using Firebase.Messaging;
 using Plugin.Badge;
 using TelroRel;
@@ -53,10 +55,18 @@ namespace Handset
             Platform.Clear();
             Platform.Log = log;
             Xamarin.Forms.DependencyService.RegisterSingleton<ITelroRel>(new TelroRel.Droid.TelroRel());
+            return Start();
+        }
+
+        // The app's icon on the home screen: starts the MainLauncher activity, with the storage as it is.
+        public string Start()
+        {
+            if (Top != null)
+                return "The app runs already.\n" + Output();
             var launcher = AppAssembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Platform.Run(() => Application.Context.StartActivity(new Intent(Application.Context, launcher)));
-            // The launcher activity hands over from a background task.
-            for (var end = DateTime.Now.AddSeconds(10); Top?.GetType() == launcher && DateTime.Now < end; Platform.RunUntilIdle())
+            // The launcher activity hands over from a background task, or asks for the finger.
+            for (var end = DateTime.Now.AddSeconds(10); Top?.GetType() == launcher && !FingerprintManagerCompat.Waiting && DateTime.Now < end; Platform.RunUntilIdle())
                 System.Threading.Thread.Sleep(20);
             return Output();
         }
@@ -69,10 +79,14 @@ namespace Handset
             try
             {
                 if (Top == null && new[] { "menu", "tap", "type", "back" }.Contains(words[0]))
-                    return "The app is not running; open a notification (tray, open N).\n";
+                    return "The app is not running; launch it or open a notification (tray, open N).\n";
+                if (FingerprintManagerCompat.Waiting && new[] { "menu", "tap", "type" }.Contains(words[0]))
+                    return "The fingerprint prompt waits: finger, finger wrong or back.\n";
                 switch (words[0])
                 {
                     case "screen": break;
+                    case "launch": return Start();
+                    case "finger": Platform.Run(FingerprintManagerCompat.Waiting ? () => FingerprintManagerCompat.Touch(arg != "wrong") : throw new InvalidOperationException("no fingerprint prompt waits")); break;
                     case "menu": Platform.Menu(arg == "" ? 0 : int.Parse(arg)); break;
                     case "tap": Platform.Tap(int.Parse(arg)); break;
                     case "type": Platform.Type(int.Parse(arg.Split(' ')[0]), arg.Contains(' ') ? arg.Substring(arg.IndexOf(' ') + 1) : ""); break;
@@ -85,7 +99,7 @@ namespace Handset
                     case "geo": Geo(arg); break;
                     case "network": Network(arg == "on" || (arg == "off" ? false : throw new ArgumentException("network on or network off"))); break;
                     case "": break;
-                    default: return "commands: screen, menu [N], tap N, type N text, back, push k=v ..., token T, tray, open N, wait S, geo LAT LON [ALT], geo off, network on|off, quit\n";
+                    default: return "commands: screen, launch, menu [N], tap N, type N text, back, finger [wrong], push k=v ..., token T, tray, open N, wait S, geo LAT LON [ALT], geo off, network on|off, quit\n";
                 }
             }
             catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is InvalidOperationException)
@@ -95,14 +109,17 @@ namespace Handset
             return Output();
         }
 
-        // The screen as text, or the home screen when no activity of the app runs.
-        public string Screen() => Top != null ? Platform.Screen() : "(home screen: the app is not running)"
+        // The screen as text, the fingerprint prompt while it waits, or the home screen when no activity of the app runs.
+        public string Screen() => FingerprintManagerCompat.Waiting ? "(fingerprint prompt: touch the sensor)\n" : Top != null ? Platform.Screen() : "(home screen: the app is not running)"
             + (((CrossBadge)CrossBadge.Current).Count > 0 ? " [app badge " + ((CrossBadge)CrossBadge.Current).Count + "]" : "") + "\n";
 
-        // Back: the app goes back a page or closes its menu; with nothing left, the activity gets OnBackPressed.
+        // Back: dismisses a waiting fingerprint prompt; else the app goes back a page or closes its
+        // menu; with nothing left, the activity gets OnBackPressed.
         public void Back()
         {
-            if (!Platform.Back())
+            if (FingerprintManagerCompat.Waiting)
+                Platform.Run(FingerprintManagerCompat.Cancel);
+            else if (!Platform.Back())
                 Platform.Run(() => Top?.OnBackPressed());
         }
 

@@ -265,6 +265,52 @@ namespace TelroRel.Tests
             Assert.DoesNotContain("Vereinsfest", phone.Screen());
         }
 
+        // A second start from the home screen: the saved login, the fingerprint lock, the offline start.
+
+        string LoginExitAndLaunch()
+        {
+            Login();
+            Do("tap " + Row("button \"Beenden\""));
+            return Do("launch");
+        }
+
+        [Fact]
+        public void ASavedLoginAsksForTheFingerThenShowsTheStartPage()
+        {
+            Assert.Equal("(fingerprint prompt: touch the sensor)\n", LoginExitAndLaunch());
+            Assert.StartsWith("== Start ==", Do("finger"));
+            Assert.Contains("label \"Meine Vereine\"", Do("menu"));
+        }
+
+        [Fact]
+        public void AWrongFingerKeepsThePromptAndBackClosesTheApp()
+        {
+            LoginExitAndLaunch();
+            Assert.Equal("(fingerprint prompt: touch the sensor)\n", Do("finger wrong"));
+            Assert.StartsWith("(home screen: the app is not running)", Do("back"));
+            Assert.Null(phone.Top);
+        }
+
+        [Fact]
+        public void WithoutASavedLoginTheLaunchShowsTheLoginPage()
+        {
+            phone.Launch();
+            Do("back");
+            Assert.StartsWith("== Anmeldung ==", Do("launch"));
+        }
+
+        [Fact]
+        public void OfflineTheLaunchShowsTheCachedStartPage()
+        {
+            Login();
+            Do("tap " + Row("button \"Beenden\""));
+            Do("network off");
+            Do("launch");
+            var screen = Do("finger");
+            Assert.StartsWith("== Start ==", screen);
+            Assert.Contains("label \"Offline\"", screen);
+        }
+
         // The renderers of 001 on the platform stand-in.
 
         [Fact]

@@ -97,6 +97,8 @@ namespace Android.App
         // Intents handed to other apps (dialer, viewer, browser, calendar, contacts).
         public static List<Intent> Intents { get; } = new List<Intent>();
         internal static HashSet<string> Granted = new HashSet<string>();
+        // Permissions of the normal protection level: granted at install when the manifest declares them.
+        static readonly string[] Normal = { "android.permission.INTERNET", Android.Manifest.Permission.UseBiometric };
         // The phone's position (latitude, longitude, altitude), null while location is switched off,
         // and its connection; the device sets both.
         public static (double, double, double?)? Position { get; set; }
@@ -107,7 +109,8 @@ namespace Android.App
         internal static string Attr(XElement e, string name) => (string)e?.Attribute(A + name);
         internal static void Post(Action action) => HeadlessPlatform.Current.BeginInvokeOnMainThread(action);
 
-        // A phone afresh: storage at root, no activities, intents, grants, notifications or push token.
+        // A phone afresh with the app installed: storage at root, no activities, intents, notifications or
+        // push token, only the normal permissions granted.
         public static void Reset(string root)
         {
             // The phone's locale is German, as the app's texts are.
@@ -116,6 +119,7 @@ namespace Android.App
             Activities.Clear();
             Intents.Clear();
             Granted.Clear();
+            Granted.UnionWith(Normal.Intersect(Manifest.Elements("uses-permission").Select(e => Attr(e, "name"))));
             NotificationManager.Current = new NotificationManager();
             Firebase.Messaging.FirebaseMessaging.Instance = new Firebase.Messaging.FirebaseMessaging();
         }

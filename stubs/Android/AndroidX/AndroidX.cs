@@ -1,6 +1,6 @@
 // Stand-in of the AndroidX libraries (AndroidX.AppCompat.App, AndroidX.Core.App, AndroidX.Core.Content,
 // AndroidX.Core.Hardware.Fingerprint, AndroidX.Core.OS): notifications for the tray, permission checks
-// and requests, content URIs by the manifest's FileProvider, and a phone without a fingerprint sensor.
+// and requests, content URIs by the manifest's FileProvider, and the phone's fingerprint sensor.
 using System;
 using System.IO;
 using System.Linq;
@@ -83,16 +83,44 @@ namespace AndroidX.Core.Content
 
 namespace AndroidX.Core.Hardware.Fingerprint
 {
-    // This phone has no fingerprint sensor.
+    // The phone's fingerprint sensor, with one enrolled finger. Authenticate waits for a touch, which
+    // the device gives (Touch) or dismisses (Cancel) while it waits; callbacks run on the main thread.
     public class FingerprintManagerCompat
     {
-        public static FingerprintManagerCompat From(Context context) => new FingerprintManagerCompat();
-        public bool IsHardwareDetected => false;
-        public bool HasEnrolledFingerprints => false;
+        static (CryptoObject crypto, AuthenticationCallback callback)? waiting;
 
-        // Fails at once with FINGERPRINT_ERROR_HW_UNAVAILABLE (1).
-        public void Authenticate(CryptoObject crypto, int flags, CancellationSignal cancel, AuthenticationCallback callback, Handler handler)
-            => callback.OnAuthenticationError(1, new Java.Lang.String("Fingerprint hardware not available."));
+        public static FingerprintManagerCompat From(Context context) => new FingerprintManagerCompat();
+        public bool IsHardwareDetected => true;
+        public bool HasEnrolledFingerprints => true;
+
+        public void Authenticate(CryptoObject crypto, int flags, CancellationSignal cancel, AuthenticationCallback callback, Handler handler) => waiting = (crypto, callback);
+
+        // An authentication waits for a touch (the screen shows the prompt).
+        public static bool Waiting => waiting != null;
+
+        // A touch: the enrolled finger authenticates the waiting request (its cipher may then be
+        // used) and ends it; another finger fails, and the sensor waits on.
+        public static void Touch(bool enrolled)
+        {
+            var (crypto, callback) = waiting.Value;
+            if (!enrolled)
+            {
+                callback.OnAuthenticationFailed();
+                return;
+            }
+            waiting = null;
+            if (crypto != null)
+                crypto.Cipher.Authenticated = true;
+            callback.OnAuthenticationSucceeded(new AuthenticationResult { CryptoObject = crypto });
+        }
+
+        // The prompt is dismissed: FINGERPRINT_ERROR_CANCELED (5).
+        public static void Cancel()
+        {
+            var (_, callback) = waiting.Value;
+            waiting = null;
+            callback.OnAuthenticationError(5, new Java.Lang.String("Fingerprint operation canceled."));
+        }
 
         public class CryptoObject(Cipher cipher)
         {

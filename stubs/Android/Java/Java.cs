@@ -85,6 +85,7 @@ namespace Javax.Crypto
     class SecretKey : IKey
     {
         public readonly byte[] Bytes = RandomNumberGenerator.GetBytes(16);
+        public bool UserAuthenticationRequired;
     }
 
     public class KeyGenerator
@@ -92,17 +93,21 @@ namespace Javax.Crypto
         KeyGenParameterSpec spec;
         public static KeyGenerator GetInstance(string algorithm, string provider) => new KeyGenerator();
         public void Init(KeyGenParameterSpec spec) => this.spec = spec;
-        public IKey GenerateKey() => KeyStore.Keys[spec.Alias] = new SecretKey();
+        public IKey GenerateKey() => KeyStore.Keys[spec.Alias] = new SecretKey { UserAuthenticationRequired = spec.UserAuthenticationRequired };
     }
 
     public class Cipher
     {
         SecretKey key;
+        // Set by the fingerprint sensor when it authenticated the user for this cipher.
+        internal bool Authenticated;
         public static Cipher GetInstance(string transformation) => new Cipher();
         public void Init(CipherMode mode, IKey key) => this.key = (SecretKey)key;
-        // AES/CBC/PKCS7 with a zero IV.
+        // AES/CBC/PKCS7 with a zero IV; a key that needs the user's authentication works only after it.
         public byte[] DoFinal(byte[] input)
         {
+            if (key.UserAuthenticationRequired && !Authenticated)
+                throw new InvalidOperationException("IllegalBlockSizeException: Key user not authenticated");
             using var aes = Aes.Create();
             aes.Key = key.Bytes;
             return aes.EncryptCbc(input, new byte[16]);
@@ -121,14 +126,19 @@ namespace Android.Security.Keystore
     }
 
     // The key store here makes AES/CBC/PKCS7 keys whatever the spec says of modes and paddings.
-    public record KeyGenParameterSpec(string Alias, KeyStorePurpose Purposes)
+    public record KeyGenParameterSpec(string Alias, KeyStorePurpose Purposes, bool UserAuthenticationRequired)
     {
         public class Builder(string alias, KeyStorePurpose purposes)
         {
+            bool userAuthenticationRequired;
             public Builder SetBlockModes(params string[] modes) => this;
             public Builder SetEncryptionPaddings(params string[] paddings) => this;
-            public Builder SetUserAuthenticationRequired(bool required) => this;
-            public KeyGenParameterSpec Build() => new KeyGenParameterSpec(alias, purposes);
+            public Builder SetUserAuthenticationRequired(bool required)
+            {
+                userAuthenticationRequired = required;
+                return this;
+            }
+            public KeyGenParameterSpec Build() => new KeyGenParameterSpec(alias, purposes, userAuthenticationRequired);
         }
     }
 }
