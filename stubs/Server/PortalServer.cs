@@ -179,7 +179,7 @@ namespace TelroRel.Server
                 {
                     if (post) return Append(user, action, acc, body);
                     long last;
-                    return Fetch(user, action, acc, long.TryParse(Get(par, "lastid"), out last) ? last : (long?)null);
+                    return Fetch(user, action, acc, long.TryParse(Get(par, "lastid"), out last) ? last : (long?)null, Get(par, "id"));
                 }
                 if (post) return Form(action, body);
                 return "ERROR:Unbekannte Aktion '" + action + "'.";
@@ -233,7 +233,8 @@ namespace TelroRel.Server
             return o;
         }
 
-        string Fetch(User u, string list, long acc, long? lastid)
+        // The items newer than lastid when given; the item with that id alone when id is given.
+        string Fetch(User u, string list, long acc, long? lastid, string id = null)
         {
             var res = new JArray();
             var marks = Marks(u);
@@ -248,7 +249,7 @@ namespace TelroRel.Server
             }
             foreach (var item in lists[list])
             {
-                if (!Visible(item, u, acc) || (lastid != null && Id(item) <= lastid)) continue;
+                if (!Visible(item, u, acc) || (lastid != null && Id(item) <= lastid) || (id != null && (string)item["id"] != id)) continue;
                 res.Add(Out(item, u));
                 marks.Add(list + "/" + (string)item["id"]);
             }

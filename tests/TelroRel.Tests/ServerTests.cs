@@ -60,6 +60,20 @@ namespace TelroRel.Tests
         }
 
         [Fact]
+        public void APageOpenedWithAnIdListsThatItemAloneAndOpensItsDetail()
+        {
+            var phone = StartOnline("anna");
+            Open(phone, "meldung-3");
+            var screen = phone.Screen();
+            Assert.Contains("== Meldung ==", screen);
+            Assert.Single(screen.Split('\n'), l => l.EndsWith("] row"));
+            phone.Tap(phone.Find("row", "Meldung"));
+            screen = phone.Screen();
+            Assert.Contains("label \"Sommerfest\"\nlabel \"Feiern Sie mit uns!\"", screen);
+            Assert.Contains("label \"Nr. 3\"", screen);
+        }
+
+        [Fact]
         public void PostedFormAndChatMessageAreStoredAndSeenOnReload()
         {
             var phone = StartOnline("anna");
