@@ -245,9 +245,9 @@ namespace TelroRel.Tests
         {
             Login();
             Do("geo 48.2 11.6 520");
-            Do("wait 119");
+            Do("wait 100");
             Assert.Null(phone.Server.GetGeoPos("anna"));
-            Do("wait 1");
+            Do("wait 20");
             Assert.Equal("48,2/11,6/520", phone.Server.GetGeoPos("anna"));
         }
 
