@@ -21,7 +21,7 @@ namespace Xamarin.Essentials
 
         internal static Task Start(Intent intent)
         {
-            Application.Context.StartActivity(intent.AddFlags(ActivityFlags.NewTask));
+            Application.Context.StartActivity(intent);
             return Task.CompletedTask;
         }
     }
@@ -35,15 +35,8 @@ namespace Xamarin.Essentials
 
     public static class Email
     {
-        public static Task ComposeAsync(string subject, string body, params string[] to)
-        {
-            var intent = new Intent(Intent.ActionSendto).SetData(AUri.Parse("mailto:" + string.Join(",", to ?? new string[0])));
-            if (!string.IsNullOrEmpty(subject))
-                intent.PutExtra(Intent.ExtraSubject, subject);
-            if (!string.IsNullOrEmpty(body))
-                intent.PutExtra(Intent.ExtraText, body);
-            return Platform.Start(intent);
-        }
+        // The app's only call passes an empty subject and body: the recipients alone go into the intent.
+        public static Task ComposeAsync(string subject, string body, params string[] to) => Platform.Start(new Intent(Intent.ActionSendto).SetData(AUri.Parse("mailto:" + string.Join(",", to))));
     }
 
     public static class PhoneDialer

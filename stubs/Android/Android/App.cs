@@ -261,7 +261,7 @@ namespace Android.Content
     public class Intent
     {
         public const string ActionView = "android.intent.action.VIEW", ActionDial = "android.intent.action.DIAL", ActionInsert = "android.intent.action.INSERT",
-            ActionSendto = "android.intent.action.SENDTO", ExtraSubject = "android.intent.extra.SUBJECT", ExtraText = "android.intent.extra.TEXT";
+            ActionSendto = "android.intent.action.SENDTO";
         readonly Bundle extras = new Bundle();
 
         public Intent(string action) => Action = action;

@@ -109,8 +109,7 @@ namespace AndroidX.Core.Hardware.Fingerprint
                 return;
             }
             waiting = null;
-            if (crypto != null)
-                crypto.Cipher.Authenticated = true;
+            crypto.Cipher.Authenticated = true;
             callback.OnAuthenticationSucceeded(new AuthenticationResult { CryptoObject = crypto });
         }
 

@@ -250,11 +250,8 @@ namespace Xamarin.Forms.Platform.Android
                         item.List.NotifyRowTapped(item.Row, cell);
                         break;
                     case string url when item.Owner is WebView web:
-                        // The web view asks before it follows a link; a link not cancelled is loaded.
-                        var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, url);
-                        web.SendNavigating(navigating);
-                        if (!navigating.Cancel)
-                            web.Source = new UrlWebViewSource { Url = url };
+                        // The web view asks the app before it follows a link.
+                        web.SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, url));
                         break;
                     case Span span:
                         foreach (var recognizer in span.GestureRecognizers.OfType<TapGestureRecognizer>())
