@@ -14,7 +14,7 @@ namespace TelroRel.Droid
         internal void StartAuthentication(SplashActivity mainActivity, FingerprintManagerCompat fingerprintManager, FingerprintManagerCompat.CryptoObject cryptoObject)
         {
             this.mainActivity = mainActivity;
-            fingerprintManager.Authenticate(cryptoObject, 0, new CancellationSignal(), this, null);
+            fingerprintManager.Authenticate(cryptoObject, 0, new AndroidX.Core.OS.CancellationSignal(), this, null);
         }
         public override void OnAuthenticationError(int errMsgId, Java.Lang.ICharSequence errString)
         {

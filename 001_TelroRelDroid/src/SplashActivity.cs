@@ -71,7 +71,8 @@ namespace TelroRel.Droid
 
         public void Start()
         {
-            StartActivity(new Intent(Application.Context, typeof(MainActivity)));
+            // The launch intent's extras (a push opened from the tray) go on to the main screen.
+            StartActivity(new Intent(Application.Context, typeof(MainActivity)).PutExtras(this.Intent));
         }
 
         private Cipher GetCipher ()
@@ -94,8 +95,9 @@ namespace TelroRel.Droid
                 cipher.Init(CipherMode.EncryptMode, key);
                 return cipher;
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                Android.Util.Log.Debug("FINGERPRINT", "ERROR: " + ex.Message);
                 return null;
             }
         }

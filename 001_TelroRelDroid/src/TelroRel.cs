@@ -41,7 +41,8 @@ namespace TelroRel.Droid {
             callIntent.SetData(Android.Net.Uri.Parse("tel:" + number));
             if (IsIntentAvailable(MainActivity.Instance, callIntent))
             {
-                MainActivity.Instance.StartActivity(callIntent);
+                // A service or the telephony hardware alone passes the check, but no activity may handle it.
+                try { MainActivity.Instance.StartActivity(callIntent); } catch (ActivityNotFoundException) { }
             }
         }
         public void Exit()
@@ -358,8 +359,7 @@ namespace TelroRel.Droid {
 
         /// <summary>
         /// Reads the DateTime's wall-clock fields as Berlin local time. Java months are zero-based,
-        /// so March (Month 3) is stored as 2. Seconds and milliseconds are not set and keep the
-        /// values of the moment of the call.
+        /// so March (Month 3) is stored as 2.
         /// </summary>
         static long GetDateTimeMS(DateTime date)
         {
@@ -369,6 +369,8 @@ namespace TelroRel.Droid {
             c.Set(Java.Util.CalendarField.Minute, date.Minute);
             c.Set(Java.Util.CalendarField.Month, date.Month-1);
             c.Set(Java.Util.CalendarField.Year, date.Year);
+            c.Set(Java.Util.CalendarField.Second, date.Second);
+            c.Set(Java.Util.CalendarField.Millisecond, date.Millisecond);
             return c.TimeInMillis;
         }
 

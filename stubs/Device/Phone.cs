@@ -59,12 +59,16 @@ namespace Handset
         }
 
         // The app's icon on the home screen: starts the MainLauncher activity, with the storage as it is.
-        public string Start()
+        // With extras, the push service's own notification of a push for the app that does not run was tapped.
+        public string Start(IDictionary<string, string> extras = null)
         {
             if (Top != null)
                 return "The app runs already.\n" + Output();
             var launcher = AppAssembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-            Platform.Run(() => Application.Context.StartActivity(new Intent(Application.Context, launcher)));
+            var intent = new Intent(Application.Context, launcher);
+            foreach (var extra in extras ?? new Dictionary<string, string>())
+                intent.PutExtra(extra.Key, extra.Value);
+            Platform.Run(() => Application.Context.StartActivity(intent));
             // The launcher activity hands over from a background task, or asks for the finger.
             for (var end = DateTime.Now.AddSeconds(10); Top?.GetType() == launcher && !FingerprintManagerCompat.Waiting && DateTime.Now < end; Platform.RunUntilIdle())
                 System.Threading.Thread.Sleep(20);
@@ -85,7 +89,7 @@ namespace Handset
                 switch (words[0])
                 {
                     case "screen": break;
-                    case "launch": return Start();
+                    case "launch": return Start(Pairs(arg));
                     case "finger": Platform.Run(FingerprintManagerCompat.Waiting ? () => FingerprintManagerCompat.Touch(arg != "wrong") : throw new InvalidOperationException("no fingerprint prompt waits")); break;
                     case "menu": Platform.Menu(arg == "" ? 0 : int.Parse(arg)); break;
                     case "tap": Platform.Tap(int.Parse(arg)); break;
@@ -99,7 +103,7 @@ namespace Handset
                     case "geo": Geo(arg); break;
                     case "network": Network(arg == "on" || (arg == "off" ? false : throw new ArgumentException("network on or network off"))); break;
                     case "": break;
-                    default: return "commands: screen, launch, menu [N], tap N, type N text, back, finger [wrong], push k=v ..., token T, tray, open N, wait S, geo LAT LON [ALT], geo off, network on|off, quit\n";
+                    default: return "commands: screen, launch [k=v ...], menu [N], tap N, type N text, back, finger [wrong], push k=v ..., token T, tray, open N, wait S, geo LAT LON [ALT], geo off, network on|off, quit\n";
                 }
             }
             catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is InvalidOperationException)

@@ -280,6 +280,10 @@ namespace TelroRel.Tests
             Assert.Equal("(fingerprint prompt: touch the sensor)\n", LoginExitAndLaunch());
             Assert.StartsWith("== Start ==", Do("finger"));
             Assert.Contains("label \"Meine Vereine\"", Do("menu"));
+            // The push service's own notification launches the app with the push's extras.
+            Do("tap " + Row("\"Beenden\""));
+            Do("launch command=news|meldung-3");
+            Assert.StartsWith("== Meldung ==", Do("finger"));
         }
 
         [Fact]

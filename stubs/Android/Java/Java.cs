@@ -38,7 +38,7 @@ namespace Java.IO
 
 namespace Java.Util
 {
-    public enum CalendarField { Year = 1, Month = 2, DayOfMonth = 5, HourOfDay = 11, Minute = 12 }
+    public enum CalendarField { Year = 1, Month = 2, DayOfMonth = 5, HourOfDay = 11, Minute = 12, Second = 13, Millisecond = 14 }
 
     public record TimeZone(TimeZoneInfo Info)
     {
@@ -58,7 +58,7 @@ namespace Java.Util
 
         // Milliseconds since 1970 of the fields as wall-clock time in the zone (months count from 0).
         public long TimeInMillis => Millis(new DateTime(Get(CalendarField.Year, now.Year), Get(CalendarField.Month, now.Month - 1) + 1, Get(CalendarField.DayOfMonth, now.Day),
-            Get(CalendarField.HourOfDay, now.Hour), Get(CalendarField.Minute, now.Minute), now.Second, now.Millisecond));
+            Get(CalendarField.HourOfDay, now.Hour), Get(CalendarField.Minute, now.Minute), Get(CalendarField.Second, now.Second), Get(CalendarField.Millisecond, now.Millisecond)));
 
         long Millis(DateTime local) => new DateTimeOffset(local, zone.GetUtcOffset(local)).ToUnixTimeMilliseconds();
     }
