@@ -341,11 +341,13 @@ namespace TelroRel
                     error?.Invoke("keine Daten empfangen, " + response.ReasonPhrase + " " + response.StatusCode);
                 }
             }
-            catch (TaskCanceledException mex)
+            // Only the app's own cancellation ends a call silently; a timeout is handled as any
+            // other failure below.
+            catch (TaskCanceledException mex) when (App.cts.IsCancellationRequested)
             {
                 App.status = "offline";
             }
-            catch (OperationCanceledException mex)
+            catch (OperationCanceledException mex) when (App.cts.IsCancellationRequested)
             {
                 App.status = "offline";
             }
@@ -402,7 +404,10 @@ namespace TelroRel
             }
         }
 
-        public static void Download(string url, string filename)
+        /// <summary>
+        /// False when the file could not be downloaded.
+        /// </summary>
+        public static bool Download(string url, string filename)
         {
             try
             {
@@ -412,9 +417,11 @@ namespace TelroRel
                 }
                 System.Net.WebClient Client = new System.Net.WebClient();
                 Client.DownloadFile(url, filename);           
+                return true;
             }
             catch (Exception ex)
             {
+                return false;
             }
         }
 
@@ -437,21 +444,25 @@ namespace TelroRel
         }
 
         /// <summary>
-        /// The body is streamed to dst. Cancellation reports error, while any other failure still
-        /// reports success if a file exists at dst.
+        /// The body of a successful answer is streamed to dst. Cancellation reports error, while any
+        /// other failure still reports success if a complete file from before exists at dst; a file
+        /// left incomplete by this call is deleted.
         /// </summary>
         public static async void DownloadFile(Uri uri, string dst, WebserviceDelegate0 success, WebserviceDelegate0 error = null)
         {
+            bool copying = false;
             try
             {
                 // Get the latest version of the file
                 using (HttpClient client = new HttpClient())
                 using (var response = await client.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead, App.cts.Token))
-                using (Stream streamToReadFrom = await response.Content.ReadAsStreamAsync())
+                using (Stream streamToReadFrom = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
                 {
                     using (Stream streamToWriteTo = System.IO.File.Open(dst, FileMode.Create))
                     {
+                        copying = true;
                         await streamToReadFrom.CopyToAsync(streamToWriteTo, 81920, App.cts.Token);
+                        copying = false;
                     }
                 }
                 success?.Invoke();
@@ -462,6 +473,8 @@ namespace TelroRel
             }
             catch (Exception ex)
             {
+                if (copying)
+                    File.Delete(dst);
                 if (File.Exists(dst))
                 {
                     success?.Invoke();

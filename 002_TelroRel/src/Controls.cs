@@ -32,19 +32,19 @@ namespace TelroRel
             // then cancelled so the web view does not try to load them itself.
             result.Navigating += (sender, e) =>
                 {
-                    if (e.Url.ToLower().Contains("mailto:"))
+                    if (e.Url.ToLower().StartsWith("mailto:"))
                     {
                         var subject = "";
                         var body = "";
-                        // Substring(7) drops the seven characters of "mailto:". Everything after
-                        // them is passed on as the recipient.
-                        string[] recipients = new[] { e.Url.Substring(7) };
+                        // Substring(7) drops the seven characters of "mailto:". What follows, up to
+                        // the parameters after '?', is passed on as the recipient.
+                        string[] recipients = new[] { e.Url.Substring(7).Split('?')[0] };
 
                         Xamarin.Essentials.Email.ComposeAsync(subject, body, recipients);
 
                         e.Cancel = true; // Abbrechen.
                     }
-                    else if (e.Url.ToLower().Contains("tel:"))
+                    else if (e.Url.ToLower().StartsWith("tel:"))
                     {
                         // Substring(4) drops the four characters of "tel:".
                         PhoneDialer.Open(e.Url.Substring(4));

@@ -290,10 +290,10 @@ namespace TelroRel
                     // Account id 0 is passed here, so CreatePage builds one tab per account when
                     // more than one exists. With exactly one account it falls through to a single
                     // content page for that account.
-                    var pg = CreatePage(pageitm, null, null, using_vereine, 0, count, selectedaccount != 0 ? selectedaccount : App.lastaccountid);
-                    // With several accounts the result is a tabbed page and is shown as is; a
+                    var pg = CreatePage(pageitm, null, null, using_vereine, 0, using_vereine.Count, selectedaccount != 0 ? selectedaccount : App.lastaccountid);
+                    // With several accounts kept the result is a tabbed page and is shown as is; a
                     // single account gets a navigation page wrapped around it.
-                    if (count > 1)
+                    if (using_vereine.Count > 1)
                         Detail = pg;
                     else
                         Detail = Controls.CreateNavigationPage(pg, pageitm.type == "noheader");
@@ -755,62 +755,67 @@ namespace TelroRel
 
 
                 executingrefresh = true;
-                badges = JsonConvert.DeserializeObject<Dictionary<string, string>>(result);
-                
-                var globalbadge = GetBadge("badge");
-                if(tablist != null & refreshOherPages)
+                try
                 {
-                    foreach(var page in tablist)
+                    badges = JsonConvert.DeserializeObject<Dictionary<string, string>>(result);
+                
+                    var globalbadge = GetBadge("badge");
+                    if(tablist != null & refreshOherPages)
                     {
-                        foreach(var data in page.Value)
+                        foreach(var page in tablist)
                         {
-                            var navtype = data.layout.pageitem != null && data.layout.pageitem.type != null ? data.layout.pageitem.type : "";
-                            
-                            // When the tab's layout page has a call stack, its first entry
-                            // decides the type checked below.
-                            if (data.layout.callStack.Count > 0)
-                            {                                
-                                navtype = Common.GetPage(data.layout.callStack[0].name).type;
-                            }
-
-                            if (data.layout.pageitem != null && data.layout.pageitem.type != null && navtype.StartsWith("badge"))
+                            foreach(var data in page.Value)
                             {
+                                var navtype = data.layout.pageitem != null && data.layout.pageitem.type != null ? data.layout.pageitem.type : "";
+                            
+                                // When the tab's layout page has a call stack, its first entry
+                                // decides the type checked below.
+                                if (data.layout.callStack.Count > 0)
+                                {                                
+                                    navtype = Common.GetPage(data.layout.callStack[0].name).type;
+                                }
 
-                                TabBadge.SetBadgeText(data.layout.Page, globalbadge);
+                                if (data.layout.pageitem != null && data.layout.pageitem.type != null && navtype.StartsWith("badge"))
+                                {
 
-                                TabBadge.SetBadgeColor(data.layout.Page, AppColors.BadgeTabColor);
-                                TabBadge.SetBadgeTextColor(data.layout.Page, AppColors.BadgeTextColor);
-                                menu.SetStartBadge(globalbadge);
-                            }
-                            else
-                                if (data.layout.pageitem != null && data.layout.pageitem.name != null && badges.ContainsKey(data.layout.pageitem.name + (data.layout.AccountID != 0 ? data.layout.AccountID.ToString() : "")))
-                            {
+                                    TabBadge.SetBadgeText(data.layout.Page, globalbadge);
 
-                                // Account tabs use the page name plus the account id, other tabs
-                                // the page name, as in CreatePage.
-                                var badge = GetBadge(data.layout.pageitem.name + (data.layout.AccountID != 0 ? data.layout.AccountID.ToString() : ""));
-                                TabBadge.SetBadgeText(data.layout.Page, badge);
+                                    TabBadge.SetBadgeColor(data.layout.Page, AppColors.BadgeTabColor);
+                                    TabBadge.SetBadgeTextColor(data.layout.Page, AppColors.BadgeTextColor);
+                                    menu.SetStartBadge(globalbadge);
+                                }
+                                else
+                                    if (data.layout.pageitem != null && data.layout.pageitem.name != null && badges.ContainsKey(data.layout.pageitem.name + (data.layout.AccountID != 0 ? data.layout.AccountID.ToString() : "")))
+                                {
 
-                                TabBadge.SetBadgeColor(data.layout.Page, AppColors.BadgeTabColor);
-                                TabBadge.SetBadgeTextColor(data.layout.Page, AppColors.BadgeTextColor);
-                                    data.layout.RefreshListView(false, true);
+                                    // Account tabs use the page name plus the account id, other tabs
+                                    // the page name, as in CreatePage.
+                                    var badge = GetBadge(data.layout.pageitem.name + (data.layout.AccountID != 0 ? data.layout.AccountID.ToString() : ""));
+                                    TabBadge.SetBadgeText(data.layout.Page, badge);
 
-                            }
+                                    TabBadge.SetBadgeColor(data.layout.Page, AppColors.BadgeTabColor);
+                                    TabBadge.SetBadgeTextColor(data.layout.Page, AppColors.BadgeTextColor);
+                                        data.layout.RefreshListView(false, true);
+
+                                }
 
                             
+                            }
                         }
                     }
+                    // The global "badge" value goes to the app icon; it must be numeric there, or
+                    // Convert.ToInt32 throws.
+                    if(!string.IsNullOrEmpty(globalbadge))
+                        Plugin.Badge.CrossBadge.Current.SetBadge(Convert.ToInt32(globalbadge));
+                    else
+                        Plugin.Badge.CrossBadge.Current.ClearBadge();
+
+                    menu.RefreshMenuBadges(this);
                 }
-                // The global "badge" value goes to the app icon; it must be numeric there, or
-                // Convert.ToInt32 throws.
-                if(!string.IsNullOrEmpty(globalbadge))
-                    Plugin.Badge.CrossBadge.Current.SetBadge(Convert.ToInt32(globalbadge));
-                else
-                    Plugin.Badge.CrossBadge.Current.ClearBadge();
-
-                menu.RefreshMenuBadges(this);
-
-                executingrefresh = false;
+                finally
+                {
+                    executingrefresh = false;
+                }
 
             });
         }

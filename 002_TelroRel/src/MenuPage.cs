@@ -33,6 +33,9 @@ namespace TelroRel
 				// event again.
 				listView.ItemSelected += (sender, e) =>
 				{
+					// The reset below raises the event again with null, which keeps the highlight.
+					if (e.SelectedItem == null)
+						return;
 					if (selected != null)
 						selected.selectedcolor = AppColors.MenuBack;
 

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Android.Content;
 using Plugin.Badge;
 using TelroRel.Server;
@@ -140,6 +143,29 @@ namespace TelroRel.Tests
             Assert.Equal((Intent.ActionView, "text/plain", "content://de.example.telrorel.fileprovider/external/Download/TelroRel/hallenplan.txt"), (intent.Action, intent.Type, intent.Data.ToString()));
             Assert.Equal(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data/files/hallenplan.txt")),
                 File.ReadAllText(Path.Combine(Android.OS.Environment.ExternalStorageDirectory.Path, "Download/TelroRel/hallenplan.txt")));
+
+            // A missing file, or a connection that breaks off in the body, downloads nothing.
+            Assert.Equal(("error", false), Download(new Uri(phone.Server.BaseUrl + "files/fehlt.txt")));
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using var client = listener.AcceptTcpClient();
+                var reader = new StreamReader(client.GetStream());
+                while (reader.ReadLine() != "") { }
+                client.GetStream().Write(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 1000\r\n\r\nDer Anfang"));
+            });
+            Assert.Equal(("error", false), Download(new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/hallenplan.txt")));
+            listener.Stop();
+        }
+
+        /// <summary>Common.DownloadFile into a new folder: the callback that ran, and whether the file is there.</summary>
+        static (string, bool) Download(Uri uri)
+        {
+            var dst = Path.Combine(Directory.CreateTempSubdirectory().FullName, "datei.txt");
+            var answer = new TaskCompletionSource<string>();
+            Task.Run(() => Common.DownloadFile(uri, dst, () => answer.SetResult("success"), () => answer.SetResult("error")));
+            return (answer.Task.Wait(10000) ? answer.Task.Result : "none", File.Exists(dst));
         }
 
         [Fact]
