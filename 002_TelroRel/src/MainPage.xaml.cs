@@ -267,7 +267,6 @@ namespace TelroRel
                 {
                     var vereine = JsonConvert.DeserializeObject<List<ListItem>>(result);
                     var using_vereine = new Dictionary<long, ListItem>();
-                    int count = vereine.Count;
                     foreach (var ve in vereine)
                     {
                         // Accounts with no module list are always kept. A bare "autotab" type
