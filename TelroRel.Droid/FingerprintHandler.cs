@@ -9,16 +9,16 @@ namespace TelroRel.Droid
 {
     class FingerprintHandler : FingerprintManagerCompat.AuthenticationCallback
     {
-        private SplashActivity mainActivity;
+        private SplashActivity splashActivity;
 
-        internal void StartAuthentication(SplashActivity mainActivity, FingerprintManagerCompat fingerprintManager, FingerprintManagerCompat.CryptoObject cryptoObject)
+        internal void StartAuthentication(SplashActivity splashActivity, FingerprintManagerCompat fingerprintManager, FingerprintManagerCompat.CryptoObject cryptoObject)
         {
-            this.mainActivity = mainActivity;
+            this.splashActivity = splashActivity;
             fingerprintManager.Authenticate(cryptoObject, 0, new AndroidX.Core.OS.CancellationSignal(), this, null);
         }
         public override void OnAuthenticationError(int errMsgId, Java.Lang.ICharSequence errString)
         {
-            mainActivity.FinishAffinity();
+            splashActivity.FinishAffinity();
         }
         public override void OnAuthenticationFailed()
 
@@ -33,10 +33,10 @@ namespace TelroRel.Droid
             }
             catch (System.Exception)
             {
-                mainActivity.FinishAffinity();
+                splashActivity.FinishAffinity();
                 return;
             }
-            mainActivity.Start();
+            splashActivity.Start();
         }
     }
 }

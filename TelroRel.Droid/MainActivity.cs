@@ -49,8 +49,8 @@ namespace TelroRel.Droid
 
             Xamarin.Essentials.Platform.Init(this, bundle);
             ZXing.Net.Mobile.Forms.Android.Platform.Init();
-            var iii=Intent.GetStringExtra("badge");
-            Android.Util.Log.Debug("viewoption", "viewoption "+(iii==null?"N":iii));
+            var badge=Intent.GetStringExtra("badge");
+            Android.Util.Log.Debug("viewoption", "viewoption "+(badge==null?"N":badge));
 
             Forms.Init(this, bundle);
             try

@@ -379,7 +379,7 @@ namespace TelroRel.Droid {
             return "";
         }
 
-        public Task<string> AuthenticateUser(string at,bool forcePass=false) {
+        public Task<string> AuthenticateUser(string authtype,bool forcePass=false) {
             var tcs = new TaskCompletionSource<string>();
             tcs.SetResult("?");
             return tcs.Task;

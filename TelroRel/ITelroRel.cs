@@ -31,6 +31,6 @@ namespace TelroRel
 		/// <summary>
 		/// The forcePass parameter defaults to false.
 		/// </summary>
-		Task<string> AuthenticateUser (string at, bool forcePass = false);
+		Task<string> AuthenticateUser (string authtype, bool forcePass = false);
 		}
 }

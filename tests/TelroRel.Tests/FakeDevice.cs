@@ -24,6 +24,6 @@ namespace TelroRel.Tests
         public Task<(bool success, string text)> AddEventToCalendar(DateTime startDate, DateTime endDate, string title, string description, string location) => throw new NotImplementedException();
         public Task<(bool success, string text)> AddContact(string firma, string name, string telefon, string telefon2, string email, string email2) => throw new NotImplementedException();
         public string GetAuthenticationType() => "";
-        public Task<string> AuthenticateUser(string at, bool forcePass = false) => throw new NotImplementedException();
+        public Task<string> AuthenticateUser(string authtype, bool forcePass = false) => throw new NotImplementedException();
     }
 }
