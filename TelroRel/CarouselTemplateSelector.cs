@@ -56,11 +56,11 @@ namespace TelroRel
 
             return new DataTemplate(() =>
             {
-                Grid fs = new Grid();
+                Grid grid = new Grid();
 
-                fs.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-                fs.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-                fs.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+                grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                 Label caption = new Label();
                 // Bold is applied only when no custom font is configured, so a configured font's
                 // own weight is left as it is.
@@ -80,16 +80,16 @@ namespace TelroRel
                 description.SetBinding(Label.TextProperty, "details");
                 description.SetBinding(Label.TextColorProperty, "detailscolor");
                 Common.SetFont(description);
-                fs.Children.Add(caption, 0, 0);
-                fs.Children.Add(description, 0, 1);
+                grid.Children.Add(caption, 0, 0);
+                grid.Children.Add(description, 0, 1);
 
                 // The background is bound to the item, so a selected card can be highlighted by
                 // changing selectedcolor.
-                fs.SetBinding(VisualElement.BackgroundColorProperty, new Binding("selectedcolor"));
+                grid.SetBinding(VisualElement.BackgroundColorProperty, new Binding("selectedcolor"));
                 // The ScrollView lets long details scroll inside a frame whose height is fixed by
                 // the height parameter.
                 ScrollView sv = new ScrollView();
-                sv.Content = fs;
+                sv.Content = grid;
                 Frame f = new Frame
                 {
                     BorderColor = Color.Gray,
@@ -112,7 +112,7 @@ namespace TelroRel
                 tgr.SetBinding(TapGestureRecognizer.CommandParameterProperty, "id");
                 // The tap is attached to the inner grid, so taps on the frame padding outside the
                 // grid do not fire it.
-                fs.GestureRecognizers.Add(tgr);
+                grid.GestureRecognizers.Add(tgr);
 
                 StackLayout sl = new StackLayout();
                 sl.Children.Add(f);
@@ -124,12 +124,12 @@ namespace TelroRel
 
             return new DataTemplate(() =>
             {
-                Grid fs = new Grid();
+                Grid grid = new Grid();
                 // A fixed 100-unit column holds the icon; the text takes the rest of the width.
-                fs.ColumnDefinitions.Add(new ColumnDefinition { Width = 100 });
-                fs.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-                fs.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-                fs.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = 100 });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+                grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                 Label caption = new Label();
                 if (Config.Font == "")
                 {
@@ -159,15 +159,15 @@ namespace TelroRel
                 icon.SetBinding(Image.SourceProperty, "icon");
                 icon.SetBinding(TintedImage.TintColorProperty, "tintcolor");
 
-                fs.Children.Add(icon, 0, 0);
-                fs.Children.Add(caption, 1, 0);
-                fs.Children.Add(description, 1, 1);
+                grid.Children.Add(icon, 0, 0);
+                grid.Children.Add(caption, 1, 0);
+                grid.Children.Add(description, 1, 1);
                 // The icon spans both rows so caption and description sit side by side with it.
                 Grid.SetRowSpan(icon, 2);
-                fs.SetBinding(VisualElement.BackgroundColorProperty, new Binding("selectedcolor"));
+                grid.SetBinding(VisualElement.BackgroundColorProperty, new Binding("selectedcolor"));
 
                 ScrollView sv = new ScrollView();
-                sv.Content = fs;
+                sv.Content = grid;
                 Frame f = new Frame
                 {
                     BorderColor = Color.Gray,
@@ -187,7 +187,7 @@ namespace TelroRel
                 };
                 tgr.SetBinding(TapGestureRecognizer.CommandParameterProperty, "id");
                 // As in the plain card, the tap is attached to the grid inside the frame.
-                fs.GestureRecognizers.Add(tgr);
+                grid.GestureRecognizers.Add(tgr);
                 StackLayout sl = new StackLayout();
                 sl.Children.Add(f);
                 return sl;

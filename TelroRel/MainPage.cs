@@ -324,11 +324,11 @@ namespace TelroRel
             {
                 if (item.type == "carousel")
                 {
-                    var navigationPage = new CarouselPage();
+                    var carouselPage = new CarouselPage();
                     if (item.caption != null)
-                        navigationPage.Title = Replace(item.caption, auswahl);
-                    new LayoutPage(navigationPage, item, this, parentPage, auswahl, accountid);
-                    return navigationPage;
+                        carouselPage.Title = Replace(item.caption, auswahl);
+                    new LayoutPage(carouselPage, item, this, parentPage, auswahl, accountid);
+                    return carouselPage;
                 }
                 else if (item.type == "tab" || item.type == "tabbottom")
                 {
@@ -413,7 +413,7 @@ namespace TelroRel
                 }
                 else
                 {
-                    var navigationPage = new ContentPage();
+                    var contentPage = new ContentPage();
 
                     // A single-account autotab page arrives with account id 0 and takes the key of
                     // the last account in the dictionary; with one account that is the only key.
@@ -427,16 +427,16 @@ namespace TelroRel
 
                     }                    
                     if (item.caption != null)
-                        navigationPage.Title = Replace(item.caption, auswahl);
+                        contentPage.Title = Replace(item.caption, auswahl);
                     // The last argument is true only when the page is not inside a tab.
-                    var l = new LayoutPage(navigationPage, item, this, parentPage, auswahl, accountid, tabpage == null);
+                    var layoutPage = new LayoutPage(contentPage, item, this, parentPage, auswahl, accountid, tabpage == null);
                         
                     if (tabpage != null)
                     {
-                        tablist[tabpage].Add(new TabbedData() { name = item.name, layout = l });
+                        tablist[tabpage].Add(new TabbedData() { name = item.name, layout = layoutPage });
                      }
 
-                    return navigationPage;
+                    return contentPage;
                 }
             }
             catch (Exception ex)
@@ -491,7 +491,7 @@ namespace TelroRel
             if (ctl.status == "#ifgeo" || ctl.status == "#ifnotgeo")
             {
                 // A position counts as known only when it contains a comma.
-                bool geo = Common.geopos != null && Common.geopos.Contains(",") ? true : false;
+                bool geo = Common.geopos != null && Common.geopos.Contains(",");
 
                 return (ctl.status == "#ifgeo" ? geo : !geo) ? "" : null;
             }
@@ -598,10 +598,10 @@ namespace TelroRel
             // at the marker.
             while (txt.Contains("#KEY"))
             {
-                var test = Common.Parse(ref txt, "#KEY");
+                var before = Common.Parse(ref txt, "#KEY");
                 Common.Parse(ref txt, "#");
-                test += txt;
-                txt = test;
+                before += txt;
+                txt = before;
             }
 
 
@@ -741,7 +741,7 @@ namespace TelroRel
         }
 
 
-        public void RefreshBadges(bool refreshOherPages)
+        public void RefreshBadges(bool refreshOtherPages)
         {
             // The static flag blocks a second refresh only while a callback is running; it is set
             // inside the callback, so requests started before any callback arrives are not
@@ -759,7 +759,7 @@ namespace TelroRel
                     badges = JsonConvert.DeserializeObject<Dictionary<string, string>>(result);
                 
                     var globalbadge = GetBadge("badge");
-                    if(tablist != null & refreshOherPages)
+                    if(tablist != null & refreshOtherPages)
                     {
                         foreach(var page in tablist)
                         {

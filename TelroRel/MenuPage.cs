@@ -64,9 +64,9 @@ namespace TelroRel
 			catch (Exception ex)
 			{
 				Common.CallWebservice ("exeption:" + ex.Message + "\r\n" + ex.StackTrace);
-				var vo = DependencyService.Get<ITelroRel> ();
-				if (vo != null)
-					vo.Alert ("Fehler", ex.Message);
+				var interf = DependencyService.Get<ITelroRel> ();
+				if (interf != null)
+					interf.Alert ("Fehler", ex.Message);
 				}
 		}
 		public bool LoadMenu(string json)
@@ -87,9 +87,9 @@ namespace TelroRel
 						AppColors.Add (i.key.ToLower (), Color.FromHex (i.val));
 					}
 				}
-				var vo = DependencyService.Get<ITelroRel> ();
-				if (vo != null) 
-					vo.SetStatusColor (AppColors.BarBack);
+				var interf = DependencyService.Get<ITelroRel> ();
+				if (interf != null) 
+					interf.SetStatusColor (AppColors.BarBack);
 
 				if (App.layout.config != null)
 					foreach (KeyValItem i in App.layout.config)
@@ -117,9 +117,9 @@ namespace TelroRel
 			catch (Exception ex)
 			{
 				Common.CallWebservice ("exeption:" + ex.Message + "\r\n" + ex.StackTrace);
-				var vo = DependencyService.Get<ITelroRel> ();
-				if (vo != null) 
-					vo.Alert ("Fehler", ex.Message);
+				var interf = DependencyService.Get<ITelroRel> ();
+				if (interf != null) 
+					interf.Alert ("Fehler", ex.Message);
 				return false;
 			}
 		}
@@ -142,9 +142,9 @@ namespace TelroRel
 			foreach (MenuItem item in menu)
 			{
 				// A null badge leaves the entry's current badge unchanged.
-				var hasdata = mainpage.GetBadge (item.action);
-				if (hasdata != null)
-					item.badge = hasdata;
+				var badge = mainpage.GetBadge (item.action);
+				if (badge != null)
+					item.badge = badge;
 			}
 			// Resetting ItemsSource to null first makes the list redraw the changed badges.
 			listView.ItemsSource = null;
