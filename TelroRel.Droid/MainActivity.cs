@@ -98,7 +98,7 @@ namespace TelroRel.Droid
         private void CheckAppPermissions()
         {
             // Runtime permissions exist only from API 23; earlier versions grant them at install.
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 return;
             }

@@ -81,7 +81,7 @@ namespace TelroRel.Droid {
 
             string channelId = (keys != null && keys.ContainsKey("channel") ? keys["channel"] : "default");
 
-            if ((int)Build.VERSION.SdkInt >= 26) {
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O) {
                 Java.Lang.String channelNameJava = new Java.Lang.String(channelName);
 
                 NotificationChannel channel = new NotificationChannel(channelId, channelNameJava, NotificationImportance.Default)
@@ -104,7 +104,7 @@ namespace TelroRel.Droid {
             intent.PutExtra("badge", (badge==0?"":badge.ToString()));
             PendingIntent pendingIntent;
             // From API 31 a PendingIntent must declare whether it is mutable.
-            if ((int)Build.VERSION.SdkInt >= 31)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
             {
                 // A fresh request code per notification keeps each PendingIntent separate. With a
                 // shared code, UpdateCurrent would overwrite the extras of earlier notifications
@@ -226,7 +226,7 @@ namespace TelroRel.Droid {
                     return "keine Daten";
                 }
                 Android.Net.Uri uri;
-                if ((int)Build.VERSION.SdkInt < 24) {
+                if (Build.VERSION.SdkInt < BuildVersionCodes.N) {
                     uri = Android.Net.Uri.FromFile(path);
                 } else {
                     uri = FileProvider.GetUriForFile(MainActivity.Instance, packageName + ".fileprovider", path);
@@ -265,7 +265,7 @@ namespace TelroRel.Droid {
         /// read and write must be granted.
         /// </summary>
         public bool HasPermissionFilesystem() {
-            if ((int)Build.VERSION.SdkInt < 23) {
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M) {
                 return true;
             } else {
                 return MainActivity.Instance.PackageManager.CheckPermission("android.permission.READ_EXTERNAL_STORAGE",MainActivity.Instance.PackageName)==Permission.Granted
@@ -291,7 +291,7 @@ namespace TelroRel.Droid {
             return version;
         }
         public bool IsDarkMode() {
-            if ((int)Build.VERSION.SdkInt < 8) {
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Froyo) {
                 return false;
             } else {
                 return (Plugin.CurrentActivity.CrossCurrentActivity.Current.AppContext.Resources.Configuration.UiMode & Android.Content.Res.UiMode.NightMask)== Android.Content.Res.UiMode.NightYes;

@@ -12,7 +12,7 @@ using Android.Views;
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { Tiramisu = 33 }
+    public enum BuildVersionCodes { Froyo = 8, M = 23, N = 24, O = 26, S = 31, Tiramisu = 33 }
 
     public static class Build
     {
