@@ -21,9 +21,9 @@ namespace TelroRel.Droid
         {
             base.OnCreate(savedInstanceState, persistentState);
             
-            var mainActivity = new Intent(Application.Context, typeof(MainActivity));
-            mainActivity.PutExtras(this.Intent);
-            StartActivity(mainActivity);
+            var mainIntent = new Intent(Application.Context, typeof(MainActivity));
+            mainIntent.PutExtras(this.Intent);
+            StartActivity(mainIntent);
                 
             this.Finish();
         }

@@ -16,7 +16,7 @@ namespace TelroRel
 
 			return new DataTemplate(() =>
 			{
-				var gridLayout = new StackLayout();
+				var stackLayout = new StackLayout();
 				var labelCaption = new Label();
 
 				// Bold is applied only when no custom font is configured.
@@ -42,11 +42,11 @@ namespace TelroRel
 				imgImage.SetBinding(Image.SourceProperty, "icon");
 				imgImage.VerticalOptions = LayoutOptions.FillAndExpand;
 
-				gridLayout.Children.Add(imgImage);
-				gridLayout.Children.Add(labelCaption);
-				gridLayout.Children.Add(labelDetails);
+				stackLayout.Children.Add(imgImage);
+				stackLayout.Children.Add(labelCaption);
+				stackLayout.Children.Add(labelDetails);
 
-				var frameMain = new Frame { Content = gridLayout };
+				var frameMain = new Frame { Content = stackLayout };
 				frameMain.BorderColor = Color.Gray;
 				frameMain.BackgroundColor = Color.White;
 				frameMain.Margin = 8;
